@@ -1,0 +1,38 @@
+using UnityEngine;
+
+/// <summary>
+/// Moves each clothing bone under the character's same-named bone so clothes follow the skeleton.
+/// </summary>
+public class ClothingParenter : MonoBehaviour
+{
+    public Transform head;
+    public Transform[] clothes;
+    public Transform[] headGear;
+
+    private void Awake() {
+        // Includes inactive children; the clothing's own bones are in this list too, hence the
+        // self check below.
+        Transform[] t = GetComponentsInChildren<Transform>(true);
+        for(int i = 0 ; i < clothes.Length ; i++){
+            Transform[] t2 = clothes[i].GetComponentsInChildren<Transform>(true);
+            for( int j = 0 ; j < t2.Length ; j++){
+                for( int k = 0 ; k < t.Length ; k++){
+                    // Matches by name only, so the bone names in clothing and skeleton must agree.
+                    if(t2[j] != t[k] && t2[j].name.Equals(t[k].name)){
+                        t2[j].parent = t[k];
+                        t2[j].localPosition = Vector3.zero;
+                        t2[j].localRotation = Quaternion.identity;
+                        t2[j].localScale = Vector3.one;
+                    }
+                }
+            }
+        }
+
+        for( int j = 0 ; j < headGear.Length ; j++){
+            // Rotation is left as it is, unlike the clothing bones above.
+            headGear[j].parent = head;
+            headGear[j].localPosition = Vector3.zero;
+            headGear[j].localScale = Vector3.one;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ConversationActor : MonoBehaviour
+{
+    public ConversationActorProfile profile;
+    public Transform camSetup;
+    public Animator anim;
+}

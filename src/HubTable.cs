@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Marker component with no behaviour.
+/// </summary>
+public class HubTable : MonoBehaviour
+{
+    
+}

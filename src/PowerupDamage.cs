@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// create the damage powerup
+/// </summary>
+[CreateAssetMenu]
+public class PowerupDamage : Powerup
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// create the freeze time powerup
+/// </summary>
+[CreateAssetMenu]
+public class PowerupFreezeTime : Powerup
+{
+}

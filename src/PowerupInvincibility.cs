@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// create the Invincibility powerup
+/// </summary>
+[CreateAssetMenu]
+public class PowerupInvincibility : Powerup
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// create the speed jump powerup
+/// </summary>
+[CreateAssetMenu]
+public class PowerupSpeedJump : Powerup
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Empty placeholder component.
+/// </summary>
+public class SteamLeaderboard : MonoBehaviour
+{
+}
