@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using Events;
+using static Events;
 
 /// <summary>
 /// An enemy that rolls while looking at player

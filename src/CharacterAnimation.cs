@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Events;
+using static Events;
 
 /// <summary>
 /// Drives a separate visual holder from the physics body: position, facing, tilt, spin, blend

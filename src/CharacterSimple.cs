@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using Events;
+using static Events;
 using System;
 
 public class CharacterSimple : MonoBehaviour, ImpactReceiver

@@ -480,7 +480,7 @@ public class InputActionClamped : InputAction
 
         // The strongest of the six sources wins, with no summing. Holding the same action on
         // keyboard and pad gives no more than one source alone.
-        return new FetchedInput(vals.MaxAbs());
+        return new FetchedInput(F.MaxAbs(vals));
     }
 
     public override bool GetInputDown()
@@ -581,7 +581,7 @@ public class InputActionSimple : InputAction
         vals[4] = gamepadInput.GetInput();
         vals[5] = gamepadInput2.GetInput();
 
-        return new FetchedInput(vals.MaxAbs());
+        return new FetchedInput(F.MaxAbs(vals));
     }
 }
 
@@ -683,7 +683,7 @@ public class InputAction2D
             }
         }
 
-        return vals.MaxVector2();
+        return F.MaxVector2(vals);
     }
 
     public string ToStringPrimary()

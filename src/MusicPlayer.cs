@@ -29,7 +29,7 @@ public class MusicPlayer : MonoBehaviour
         playing = true;
         currentSong = song;
         // Scheduling one second ahead gives the sources time to load before the first event.
-        nextEventTime = AudioSettings.dspTime + 1;
+        nextEventTime = UnityEngine.AudioSettings.dspTime + 1;
 
         sources[0].clip = currentSong.intro;
         sources[1].clip = currentSong.main;
@@ -55,7 +55,7 @@ public class MusicPlayer : MonoBehaviour
     {
         // Schedules each repeat about a second before it is due, alternating sources so one plays
         // while the other waits.
-        if (playing && AudioSettings.dspTime + 1 > nextEventTime)
+        if (playing && UnityEngine.AudioSettings.dspTime + 1 > nextEventTime)
         {
             sources[flip].clip = currentSong.main;
             sources[flip].PlayScheduled(nextEventTime);
