@@ -43,7 +43,8 @@ namespace UnityEngine
         /// <summary>Forgets every object, scene and time value: a fresh player.</summary>
         public static void Reset()
         {
-            foreach (var go in sceneObjects.ToArray()) go.destroyed = true;
+            // As at quitting: every object gets OnDisable and OnDestroy.
+            foreach (var go in sceneObjects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             sceneObjects.Clear(); behaviours.Clear(); destroyQueue.Clear(); coroutines.Clear(); endOfFrame.Clear();
             held.Clear(); heldLast.Clear(); mouseAxes.Clear(); quitRequested = false;
             Time.Reset(); Random.Reset(1);

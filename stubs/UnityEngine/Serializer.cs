@@ -163,7 +163,7 @@ namespace UnityEngine
 
         static object CopyValue(object v, Type t, Dictionary<Object, Object> map, int depth)
         {
-            if (v == null) return null;
+            if (v == null) return DefaultFor(t, depth); // the serializer keeps no null but for object references
             if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
             Type vt = v.GetType();
             if (vt.IsPrimitive || vt.IsEnum || v is string) return v;

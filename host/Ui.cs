@@ -1,0 +1,70 @@
+// Builds UI objects as a scene holds them, with their events wired as the inspector wires them.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Ui
+{
+    public static GameObject Node(string name, Transform parent, params Type[] components)
+    {
+        var go = new GameObject(name, components.Prepend(typeof(RectTransform)).ToArray()) { layer = 5 };
+        if (parent != null) go.transform.SetParent(parent, false);
+        return go;
+    }
+
+    public static Text Label(Transform parent, string name, string text)
+    {
+        var t = Node(name, parent, typeof(Text)).GetComponent<Text>();
+        t.text = text;
+        return t;
+    }
+
+    public static T Menu<T>(Transform parent, string name, string title) where T : Menu
+    {
+        var go = Node(name, parent, typeof(CanvasGroup), typeof(T));
+        if (title != null) Label(go.transform, "Title", title);
+        return go.GetComponent<T>();
+    }
+
+    public static Button Button(Transform parent, string name, string label, UnityEngine.Object target = null, string method = null, params object[] args)
+    {
+        var b = Node(name, parent, typeof(Button)).GetComponent<Button>();
+        Label(b.transform, "Label", label);
+        if (target != null) b.onClick.AddPersistentListener(target, method, args);
+        return b;
+    }
+
+    public static Toggle Toggle(Transform parent, string name, string label, UnityEngine.Object target = null, string method = null)
+    {
+        var t = Node(name, parent, typeof(Toggle)).GetComponent<Toggle>();
+        Label(t.transform, "Label", label);
+        if (target != null) t.onValueChanged.AddPersistentListener(target, method);
+        return t;
+    }
+
+    public static Slider Slider(Transform parent, string name, string label, float min, float max, UnityEngine.Object target = null, string method = null)
+    {
+        var s = Node(name, parent, typeof(Slider)).GetComponent<Slider>();
+        s.minValue = min;
+        s.maxValue = max;
+        Label(s.transform, "Label", label);
+        if (target != null) s.onValueChanged.AddPersistentListener(target, method);
+        return s;
+    }
+
+    public static Dropdown Dropdown(Transform parent, string name, string label, UnityEngine.Object target = null, string method = null)
+    {
+        var d = Node(name, parent, typeof(Dropdown)).GetComponent<Dropdown>();
+        Label(d.transform, "Label", label);
+        if (target != null) d.onValueChanged.AddPersistentListener(target, method);
+        return d;
+    }
+
+    public static Image Image(Transform parent, string name, bool filled = false)
+    {
+        var i = Node(name, parent, typeof(Image)).GetComponent<Image>();
+        i.filled = filled;
+        return i;
+    }
+}
