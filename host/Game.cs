@@ -48,10 +48,11 @@ public static class Game
         }
     }
 
-    /// <summary>The named object: an active one first, a UI control before any other.</summary>
+    /// <summary>The named active object: an interactable UI control first, then any UI control.</summary>
     public static GameObject Find(string name) =>
         UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
-            .Where(g => g.name == name).OrderByDescending(g => g.GetComponent<Selectable>() != null).FirstOrDefault();
+            .Where(g => g.name == name).OrderByDescending(g => g.GetComponent<Selectable>()?.IsInteractable() == true)
+            .ThenByDescending(g => g.GetComponent<Selectable>() != null).FirstOrDefault();
 
     /// <summary>The pointer's click: pressed on one frame (which selects), released on the next (which clicks).</summary>
     public static bool Click(string name)

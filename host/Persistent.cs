@@ -125,7 +125,7 @@ public static class Persistent
 
     static InputActionClamped Action(string name, KeyCode key, GI pad)
     {
-        return new InputActionClamped(new InputActionClampedSerialized { name = name, keyInput = key, gamepadInput = pad });
+        return new InputActionClamped(new InputActionClampedSerialized { name = name, keyInput = key, gamepadInput2 = pad });
     }
 
     static InputAction2D Action2D(string name, KeyCode right, KeyCode left, KeyCode up, KeyCode down,

@@ -29,6 +29,7 @@ public class ConfirmationMenu : Menu
     {
         // The base runs first, then the data is read from menuManager.
         base.Activate();
+        confirmValue = false;
         // retrieve the string we want from confirmation
         if (menuManager != null)
         {

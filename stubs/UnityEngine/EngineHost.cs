@@ -45,9 +45,9 @@ namespace UnityEngine
         {
             // As at quitting: every object gets OnDisable and OnDestroy.
             foreach (var go in sceneObjects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
-            sceneObjects.Clear(); behaviours.Clear(); destroyQueue.Clear(); coroutines.Clear(); endOfFrame.Clear();
+            sceneObjects.Clear(); behaviours.Clear(); pendingStart.Clear(); destroyQueue.Clear(); coroutines.Clear(); endOfFrame.Clear();
             held.Clear(); heldLast.Clear(); mouseAxes.Clear(); quitRequested = false;
-            Time.Reset(); Random.Reset(1);
+            Time.Reset(); Random.Reset(1); QualitySettings.Reset(); Screen.Reset(); AudioListener.pause = false;
             SceneManager.ResetEvents();
             activeScene = 0;
             Application.Reset();
@@ -86,6 +86,7 @@ namespace UnityEngine
             if (want && !c.enabledState)
             {
                 c.enabledState = true;
+                if (!c.started) pendingStart.Add(c);
                 SendMessage(c, "OnEnable");
             }
             else if (!want && c.enabledState)
@@ -146,9 +147,13 @@ namespace UnityEngine
             }
         }
 
+        // Start comes in the order the scripts came alive (script order first), as Unity queues it.
+        static readonly List<Component> pendingStart = new List<Component>();
         static void RunStarts()
         {
-            foreach (var c in Ordered())
+            var due = pendingStart.OrderBy(c => c.order).ToList();
+            pendingStart.Clear();
+            foreach (var c in due)
                 if (!c.destroyed && c.enabledState && !c.started) { c.started = true; SendMessage(c, "Start"); }
         }
 

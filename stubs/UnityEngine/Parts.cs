@@ -269,6 +269,11 @@ namespace UnityEngine
     public static class QualitySettings
     {
         static int level;
+        internal static void Reset()
+        {
+            level = 0; vSyncCount = 1; masterTextureLimit = 0; anisotropicFiltering = AnisotropicFiltering.Enable; antiAliasing = 0;
+            shadows = ShadowQuality.All; shadowResolution = ShadowResolution.Medium; shadowDistance = 40; lodBias = 1;
+        }
         public static string[] names { get; set; } = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = Mathf.Clamp(index, 0, names.Length - 1);
@@ -290,6 +295,7 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+        internal static void Reset() => SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
         public static void SetResolution(int w, int h, bool fullscreen) => SetResolution(w, h, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
     }
