@@ -47,7 +47,7 @@ namespace UnityEngine
             foreach (var go in sceneObjects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             sceneObjects.Clear(); behaviours.Clear(); pendingStart.Clear(); destroyQueue.Clear(); coroutines.Clear(); endOfFrame.Clear();
             held.Clear(); heldLast.Clear(); mouseAxes.Clear(); quitRequested = false;
-            Time.Reset(); Random.Reset(1); QualitySettings.Reset(); Screen.Reset(); AudioListener.pause = false;
+            Time.Reset(); Random.Reset(1); QualitySettings.Reset(); Screen.Reset(); Physics.Reset(); AudioListener.pause = false;
             SceneManager.ResetEvents();
             activeScene = 0;
             Application.Reset();
