@@ -17,17 +17,21 @@ public static class LevelScene
         Box("Ground", new Vector3(0, -0.5f, 0), new Vector3(60, 1, 60));
         Box("WallNorth", new Vector3(0, 4, 30), new Vector3(60, 10, 1));
         Box("WallEast", new Vector3(30, 4, 0), new Vector3(1, 10, 60));
+        // A wall to run along and grapple to, right of the start point.
+        Box("RunWall", new Vector3(6, 2.5f, 12), new Vector3(1, 5, 20));
 
         var start = new GameObject("StartPoint", typeof(SphereCollider), typeof(Checkpoint));
         start.GetComponent<SphereCollider>().isTrigger = true;
+        start.transform.position = new Vector3(0, 0.8f, 0);
         level.GetComponent<PlayerManager>().startPoint = start.GetComponent<Checkpoint>();
+
+        var player = Player.Build(start.transform.position);
+        level.GetComponent<MainGameplay>().mainCam = Player.Camera(player.transform);
 
         new GameObject("EventSystem", typeof(EventSystem));
         new GameObject("BlackFadeTransition", typeof(BlackFadeTransition));
         new GameObject("ObjectTeleporter", typeof(ObjectTeleporter));
         new GameObject("LevelTimer", typeof(LevelTimer));
-        var cam = new GameObject("Main Camera", typeof(Camera), typeof(AudioListener)) { tag = "MainCamera" };
-        cam.transform.position = new Vector3(0, 3, -8);
 
         var hud = Ui.Node("HUD", null, typeof(PrototypeUI)).GetComponent<PrototypeUI>();
         hud.health = Ui.Image(hud.transform, "Health", true);
