@@ -95,6 +95,7 @@ public static class Player
         root.AddComponent<FallReset>();
 
         cs.jumpEvent.AddPersistentListener(anim, "TriggerJump");
+        cs.jumpEvent.AddPersistentListener(audio, "PlayOneShotSound", 0);
         cs.LandEvent.AddPersistentListener(anim, "TriggerLand");
         cs.dashEvent.AddPersistentListener(anim, "StartDash");
         cs.spinEvent.AddPersistentListener(anim, "StartSpin");

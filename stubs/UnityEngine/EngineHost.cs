@@ -97,20 +97,26 @@ namespace UnityEngine
             if (!alive) StopCoroutines(mb, null);
         }
 
-        static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-        internal static MethodInfo FindMethod(Type t, string name, int args)
+        static readonly Dictionary<(Type, string, string), MethodInfo> methods = new Dictionary<(Type, string, string), MethodInfo>();
+        /// <summary>The method of that name taking those arguments (by count, and by type where they are known), private ones included.</summary>
+        internal static MethodInfo FindMethod(Type t, string name, object[] args)
         {
-            if (methods.TryGetValue((t, name), out var m)) return m;
+            var key = (t, name, string.Join(",", args.Select(a => a?.GetType().FullName ?? "null")));
+            if (methods.TryGetValue(key, out var m)) return m;
             for (var ty = t; ty != null && m == null; ty = ty.BaseType)
-                m = ty.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(x => x.Name == name && x.GetParameters().Length == args);
-            methods[(t, name)] = m;
+            {
+                var candidates = ty.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(x => x.Name == name && x.GetParameters().Length == args.Length).ToList();
+                m = candidates.FirstOrDefault(x => x.GetParameters().Select((p, i) => args[i] == null || p.ParameterType.IsInstanceOfType(args[i])).All(ok => ok))
+                    ?? candidates.FirstOrDefault();
+            }
+            methods[key] = m;
             return m;
         }
 
         internal static object SendMessage(object target, string name, params object[] args)
         {
-            var m = FindMethod(target.GetType(), name, args.Length);
+            var m = FindMethod(target.GetType(), name, args);
             if (m == null) return null;
             try
             {
@@ -220,7 +226,7 @@ namespace UnityEngine
                 if (co.owner.destroyed) { co.stopped = true; break; }
                 if (!more) { co.stack.Pop(); continue; }
                 object y = co.stack.Peek().Current;
-                if (y is IEnumerator nested && !(y is CustomYield)) { co.stack.Push(nested); continue; }
+                if (y is IEnumerator nested && !(y is CustomYieldInstruction)) { co.stack.Push(nested); continue; }
                 co.wait = y ?? Coroutine.NextFrame;
                 co.waitStart = Time.time; co.waitStartUnscaled = Time.unscaledTime;
                 return;
@@ -236,7 +242,7 @@ namespace UnityEngine
                 case WaitForEndOfFrame _: return phase == "end";
                 case WaitForSeconds w: return phase == "update" && Time.time - co.waitStart >= w.seconds;
                 case WaitForSecondsRealtime w: return phase == "update" && Time.unscaledTime - co.waitStartUnscaled >= w.seconds;
-                case CustomYield cy: return phase == "update" && !cy.keepWaiting;
+                case CustomYieldInstruction cy: return phase == "update" && !cy.keepWaiting;
                 case Coroutine other: return phase == "update" && (other.done || other.stopped);
                 case AsyncOperation op: return phase == "update" && op.isDone;
                 default: return phase == "update";
@@ -333,26 +339,26 @@ namespace UnityEngine
     public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public abstract class CustomYield : IEnumerator
+    public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public void Reset() { }
     }
-    public sealed class WaitForSecondsRealtime : CustomYield
+    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
     {
         internal float seconds; float until;
         public WaitForSecondsRealtime(float time) { seconds = time; until = Time.unscaledTime + time; }
         public override bool keepWaiting => Time.unscaledTime < until;
     }
-    public sealed class WaitUntil : CustomYield
+    public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
     }
-    public sealed class WaitWhile : CustomYield
+    public sealed class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }

@@ -32,7 +32,7 @@ namespace UnityEngine.Events
             {
                 if (target == null) continue;
                 object[] use = args.Length > 0 ? args : dynamicArgs;
-                var m = EngineHost.FindMethod(target.GetType(), method, use.Length)
+                var m = EngineHost.FindMethod(target.GetType(), method, use)
                     ?? (target.GetType().GetProperty(method)?.SetMethod);
                 if (m == null) { Debug.LogError("Missing method " + method + " on " + target); continue; }
                 m.Invoke(target, use);
