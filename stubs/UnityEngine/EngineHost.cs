@@ -28,7 +28,6 @@ namespace UnityEngine
         static int created;
         static readonly List<(Object obj, float time)> destroyQueue = new List<(Object, float)>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal static HashSet<KeyCode> heldLast = new HashSet<KeyCode>();
         static readonly List<Action> endOfFrame = new List<Action>();
         static int sceneHandles;
 
@@ -46,7 +45,7 @@ namespace UnityEngine
             // As at quitting: every object gets OnDisable and OnDestroy.
             foreach (var go in sceneObjects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             sceneObjects.Clear(); behaviours.Clear(); pendingStart.Clear(); destroyQueue.Clear(); coroutines.Clear(); endOfFrame.Clear();
-            held.Clear(); heldLast.Clear(); mouseAxes.Clear(); quitRequested = false;
+            held.Clear(); mouseAxes.Clear(); quitRequested = false;
             Time.Reset(); Random.Reset(1); QualitySettings.Reset(); Screen.Reset(); Physics.Reset(); AudioListener.pause = false;
             SceneManager.ResetEvents();
             activeScene = 0;
@@ -459,7 +458,6 @@ namespace UnityEngine
         }
         public static bool GetButton(string name) => Axis(name).positive.Any(GetKey) || Axis(name).negative.Any(GetKey);
         public static bool GetButtonDown(string name) => Axis(name).positive.Any(GetKeyDown) || Axis(name).negative.Any(GetKeyDown);
-        public static bool GetButtonUp(string name) => Axis(name).positive.Any(GetKeyUp) || Axis(name).negative.Any(GetKeyUp);
         public static float GetAxisRaw(string name)
         {
             var a = Axis(name);

@@ -96,25 +96,18 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public Vector3 point { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public struct ContactPoint
     {
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public Collider thisCollider { get; internal set; }
         public Collider otherCollider { get; internal set; }
     }
 
     public class Collision
     {
         internal ContactPoint[] contactList = new ContactPoint[0];
-        public Collider collider { get; internal set; }
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Vector3 relativeVelocity { get; internal set; }
         public ContactPoint[] contacts => contactList;
         public int contactCount => contactList.Length;
     }
@@ -412,8 +405,8 @@ namespace UnityEngine
                     Collision forMover = null, forOther = null;
                     if (!trigger)
                     {
-                        forMover = new Collision { collider = other, contactList = new[] { new ContactPoint { point = point, normal = n, thisCollider = mover, otherCollider = other } } };
-                        forOther = new Collision { collider = mover, contactList = new[] { new ContactPoint { point = point, normal = -n, thisCollider = other, otherCollider = mover } } };
+                        forMover = new Collision { contactList = new[] { new ContactPoint { point = point, normal = n, otherCollider = other } } };
+                        forOther = new Collision { contactList = new[] { new ContactPoint { point = point, normal = -n, otherCollider = mover } } };
                     }
                     now[(mover, other)] = (trigger, forMover, forOther);
                 }
@@ -428,8 +421,8 @@ namespace UnityEngine
                 if (!now.ContainsKey(pair))
                 {
                     bool trigger = touching[pair];
-                    Send(pair.Item1, pair.Item2, trigger, "Exit", new Collision { collider = pair.Item2 });
-                    Send(pair.Item2, pair.Item1, trigger, "Exit", new Collision { collider = pair.Item1 });
+                    Send(pair.Item1, pair.Item2, trigger, "Exit", new Collision());
+                    Send(pair.Item2, pair.Item1, trigger, "Exit", new Collision());
                 }
             touching.Clear();
             foreach (var pair in now) touching[pair.Key] = pair.Value.trigger;

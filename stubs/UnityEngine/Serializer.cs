@@ -95,17 +95,21 @@ namespace UnityEngine
             if (parent != null) clone.transform.SetParent(parent, false);
             if (position.HasValue) clone.transform.position = position.Value;
             if (rotation.HasValue) clone.transform.rotation = rotation.Value;
-            if (!wasAsset) Wake(clone);
+            if (!wasAsset)
+            {
+                Wake(clone);
+                EngineHost.Refresh(clone);
+            }
             return original is GameObject ? clone : map[original];
         }
 
+        // The copy joins the scene (its parent's, or the active one).
         static void Wake(GameObject go)
         {
             go.isAsset = false;
             go.scene = go.transform.parent != null ? go.transform.parent.gameObject.scene : EngineHost.activeScene;
             EngineHost.sceneObjects.Add(go);
             foreach (var ch in go.transform.children) Wake(ch.gameObject);
-            if (go.transform.parent == null || !go.transform.parent.gameObject.isAsset) EngineHost.Refresh(go);
         }
 
         static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)

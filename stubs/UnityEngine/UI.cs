@@ -89,7 +89,6 @@ namespace UnityEngine.UI
                 changed.Invoke(on);
             }
         }
-        public void SetIsOnWithoutNotify(bool value) => on = value;
         internal override void Press() => isOn = !isOn;
     }
 
@@ -108,14 +107,12 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged { get => changed; set => changed = value; }
         public float minValue { get; set; } = 0;
         public float maxValue { get; set; } = 1;
-        public bool wholeNumbers { get; set; }
         public float value
         {
             get => current;
             set
             {
                 float v = Mathf.Clamp(value, minValue, maxValue);
-                if (wholeNumbers) v = Mathf.Round(v);
                 if (v == current) return;
                 current = v;
                 changed.Invoke(v);
@@ -152,12 +149,9 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
         OnChangeEvent changed = new OnChangeEvent();
-        SubmitEvent ended = new SubmitEvent();
         string current = "";
         public OnChangeEvent onValueChanged { get => changed; set => changed = value; }
-        public SubmitEvent onEndEdit { get => ended; set => ended = value; }
         public string text
         {
             get => current;
