@@ -66,10 +66,8 @@ public static class Persistent
 
     static void BuildMusic(GameObject root)
     {
-        var music = new GameObject("Music", typeof(MusicPlayer));
-        music.transform.SetParent(root.transform);
-        var player = music.GetComponent<MusicPlayer>();
-        player.sources = new[] { music.AddComponent<AudioSource>(), music.AddComponent<AudioSource>() };
+        var player = root.AddComponent<MusicPlayer>();
+        player.sources = new[] { root.AddComponent<AudioSource>(), root.AddComponent<AudioSource>() };
         var song = ScriptableObject.CreateInstance<Song>();
         song.name = "Theme";
         song.bpm = 120;
