@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     public static class EngineHost
     {
-        public const int DontDestroyScene = -1;
+        internal const int DontDestroyScene = -1;
         public static string[] layerNames = new string[32];
         public static readonly Dictionary<string, InputAxis> axes = new Dictionary<string, InputAxis>();
         public static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
