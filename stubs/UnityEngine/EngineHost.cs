@@ -100,7 +100,8 @@ namespace UnityEngine
         /// <summary>The method of that name taking those arguments (by count, and by type where they are known), private ones included.</summary>
         internal static MethodInfo FindMethod(Type t, string name, object[] args)
         {
-            var key = (t, name, string.Join(",", args.Select(a => a?.GetType().FullName ?? "null")));
+            // Messages (no arguments, every frame) skip building a signature.
+            var key = (t, name, args.Length == 0 ? "" : string.Join(",", args.Select(a => a?.GetType().FullName ?? "null")));
             if (methods.TryGetValue(key, out var m)) return m;
             for (var ty = t; ty != null && m == null; ty = ty.BaseType)
             {
@@ -147,8 +148,8 @@ namespace UnityEngine
             foreach (var c in Ordered())
             {
                 if (c.destroyed || !c.enabledState) continue;
-                if (!c.started) { c.started = true; SendMessage(c, "Start"); if (c.destroyed || !c.enabledState) continue; }
-                SendMessage(c, message);
+                StartIfDue(c);
+                if (!c.destroyed && c.enabledState) SendMessage(c, message);
             }
         }
 
@@ -158,8 +159,14 @@ namespace UnityEngine
         {
             var due = pendingStart.OrderBy(c => c.order).ToList();
             pendingStart.Clear();
-            foreach (var c in due)
-                if (!c.destroyed && c.enabledState && !c.started) { c.started = true; SendMessage(c, "Start"); }
+            foreach (var c in due) StartIfDue(c);
+        }
+
+        static void StartIfDue(Component c)
+        {
+            if (c.destroyed || !c.enabledState || c.started) return;
+            c.started = true;
+            SendMessage(c, "Start");
         }
 
         // ---------- destruction ----------

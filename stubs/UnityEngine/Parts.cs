@@ -10,15 +10,12 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
-        internal readonly List<string> triggers = new List<string>();
         public float speed { get; set; } = 1;
         public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0;
-        internal bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
-        internal int GetInteger(string name) => parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
         public void SetFloat(string name, float value) => parameters[name] = value;
         public void SetBool(string name, bool value) => parameters[name] = value;
         public void SetInteger(string name, int value) => parameters[name] = value;
-        public void SetTrigger(string name) => triggers.Add(name);
+        public void SetTrigger(string name) => parameters[name] = true;
         public void SetLayerWeight(int layer, float weight) => layerWeights[layer] = weight;
     }
 
@@ -47,7 +44,6 @@ namespace UnityEngine
     {
         AudioClip clipValue;
         double startDsp = double.NaN;
-        internal int oneShots;
         public AudioClip clip { get => clipValue; set { clipValue = value; startDsp = double.NaN; } }
         public float volume { get; set; } = 1;
         public float pitch { get; set; } = 1;
@@ -73,8 +69,8 @@ namespace UnityEngine
         }
         public void Play() => startDsp = AudioSettings.dspTime;
         public void PlayScheduled(double time) => startDsp = time;
-        public void PlayOneShot(AudioClip c) => oneShots++;
-        public void PlayOneShot(AudioClip c, float volumeScale) => oneShots++;
+        public void PlayOneShot(AudioClip c) { }
+        public void PlayOneShot(AudioClip c, float volumeScale) { }
         public void Stop() => startDsp = double.NaN;
     }
 
@@ -227,14 +223,13 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        bool playing, emitting;
+        bool emitting;
         MainModule mainModule;
         public ParticleSystem() { mainModule = new MainModule { startSize = new MinMaxCurve(1) }; }
         public bool isEmitting => emitting;
-        internal bool isPlaying => playing;
         public MainModule main => new MainModule { owner = this, size = mainModule.size };
         public void Play() => Play(true);
-        public void Play(bool withChildren) { playing = emitting = true; if (withChildren) foreach (var c in GetComponentsInChildren<ParticleSystem>()) if (c != this) c.Play(false); }
+        public void Play(bool withChildren) { emitting = true; if (withChildren) foreach (var c in GetComponentsInChildren<ParticleSystem>()) if (c != this) c.Play(false); }
         public void Stop() => Stop(true);
         public void Stop(bool withChildren) { emitting = false; if (withChildren) foreach (var c in GetComponentsInChildren<ParticleSystem>()) if (c != this) c.Stop(false); }
         public void Clear() => Clear(true);
