@@ -12,18 +12,36 @@ public static class LevelScene
         spawner.prefab = Persistent.Prefab;
 
         var level = new GameObject("Level", typeof(ModeManager), typeof(MainGameplay), typeof(PlayerManager), typeof(CheckpointManager), typeof(LevelStateManager), typeof(LevelManager));
-        level.GetComponent<LevelStateManager>().menuSceneName = "MainMenu";
+        var state = level.GetComponent<LevelStateManager>();
+        state.menuSceneName = "MainMenu";
+        var pm = level.GetComponent<PlayerManager>();
+        pm.RespawnEvent.AddPersistentListener(state, "ResetLevel");
+        pm.CheckpointEvent.AddPersistentListener(state, "ClearState");
+        var lm = level.GetComponent<LevelManager>();
+        lm.fallLimit = -10;
+        lm.splashParticles = Player.Particles("SplashParticles", level.transform);
+        lm.splashSound = Player.Sound("SplashSound", level.transform, 1);
 
-        Box("Ground", new Vector3(0, -0.5f, 0), new Vector3(60, 1, 60));
+        // The ground, with a pit west of the start whose bottom lies below the fall limit.
+        Box("Ground", new Vector3(11, -0.5f, 0), new Vector3(38, 1, 60));
+        Box("WestGround", new Vector3(-23, -0.5f, 0), new Vector3(14, 1, 60));
+        Box("PitBottom", new Vector3(-12, -20, 0), new Vector3(8, 1, 60));
         Box("WallNorth", new Vector3(0, 4, 30), new Vector3(60, 10, 1));
         Box("WallEast", new Vector3(30, 4, 0), new Vector3(1, 10, 60));
         // A wall to run along and grapple to, right of the start point.
         Box("RunWall", new Vector3(6, 2.5f, 12), new Vector3(1, 5, 20));
 
-        var start = new GameObject("StartPoint", typeof(SphereCollider), typeof(Checkpoint));
-        start.GetComponent<SphereCollider>().isTrigger = true;
-        start.transform.position = new Vector3(0, 0.8f, 0);
-        level.GetComponent<PlayerManager>().startPoint = start.GetComponent<Checkpoint>();
+        // The course runs south of the start: two checkpoints, then the goal.
+        pm.startPoint = Checkpoint("StartPoint", new Vector3(0, 0.8f, 0), pm, "SetActiveCheckpoint", false);
+        Checkpoint("Checkpoint1", new Vector3(0, 0.8f, -6), pm, "SetActiveCheckpoint", true);
+        Checkpoint("Checkpoint2", new Vector3(0, 0.8f, -14), pm, "SetActiveCheckpoint", true);
+        Checkpoint("Goal", new Vector3(0, 0.8f, -24), pm, "EndLevel", true);
+        // West of the first checkpoint a death zone; east of the start a water pool.
+        Trigger("DeathZone", new Vector3(-4, 0.5f, -6), new Vector3(2, 1, 8)).tag = LayerInfo.deathTag;
+        var water = Trigger("WaterPool", new Vector3(12, 0.5f, 0), new Vector3(4, 1, 4));
+        water.tag = LayerInfo.waterTag;
+        water.layer = LayerInfo.waterLayer;
+        var start = pm.startPoint.gameObject;
 
         var player = Player.Build(start.transform.position);
         level.GetComponent<MainGameplay>().mainCam = Player.Camera(player.transform);
@@ -31,7 +49,10 @@ public static class LevelScene
         new GameObject("EventSystem", typeof(EventSystem));
         new GameObject("BlackFadeTransition", typeof(BlackFadeTransition));
         new GameObject("ObjectTeleporter", typeof(ObjectTeleporter));
-        new GameObject("LevelTimer", typeof(LevelTimer));
+        var timer = new GameObject("LevelTimer", typeof(LevelTimer)).GetComponent<LevelTimer>();
+        var ghosts = new GameObject("GhostPlayer", typeof(GhostPlayer)).GetComponent<GhostPlayer>();
+        ghosts.ghostPrefab = EngineHost.Asset(() => Player.Build(Vector3.zero, true).gameObject);
+        timer.startTimerEvent.AddPersistentListener(ghosts, "PlayGhost");
 
         var hud = Ui.Node("HUD", null, typeof(PrototypeUI)).GetComponent<PrototypeUI>();
         hud.health = Ui.Image(hud.transform, "Health", true);
@@ -57,6 +78,29 @@ public static class LevelScene
         end.timeText = Ui.Label(end.transform, "Time", "");
         end.newRecordText = Ui.Label(end.transform, "NewRecord", "New record!").gameObject;
         end.firstSelected = Ui.Button(end.transform, "Continue", "Continue", end, "QuitLevel").gameObject;
+    }
+
+    /// <summary>A checkpoint: a trigger sphere whose Activation calls the player manager; with a light cone that its effects animate.</summary>
+    static Checkpoint Checkpoint(string name, Vector3 position, PlayerManager pm, string method, bool withLight)
+    {
+        var cp = new GameObject(name, typeof(SphereCollider), typeof(Checkpoint)).GetComponent<Checkpoint>();
+        cp.transform.position = position;
+        cp.GetComponent<SphereCollider>().isTrigger = true;
+        cp.Activation.AddPersistentListener(pm, method);
+        if (withLight)
+        {
+            var fx = Player.Child("Effects", cp.transform, typeof(CheckpointEffects)).GetComponent<CheckpointEffects>();
+            fx.lightCone = Player.Child("LightCone", fx.transform, typeof(MeshFilter), typeof(MeshRenderer));
+            fx.lightCone.GetComponent<MeshFilter>().sharedMesh = Mesh.Box(new Vector3(1, 1, 4));
+        }
+        return cp;
+    }
+
+    static GameObject Trigger(string name, Vector3 position, Vector3 size)
+    {
+        var go = Box(name, position, size);
+        go.GetComponent<BoxCollider>().isTrigger = true;
+        return go;
     }
 
     static GameObject Box(string name, Vector3 position, Vector3 size)

@@ -6,7 +6,7 @@ public static class Player
 {
     static int Layer(string name) => LayerMask.NameToLayer(name);
 
-    static GameObject Child(string name, Transform parent, params System.Type[] components)
+    public static GameObject Child(string name, Transform parent, params System.Type[] components)
     {
         var go = new GameObject(name, components);
         go.transform.SetParent(parent, false);
@@ -14,7 +14,7 @@ public static class Player
         return go;
     }
 
-    static ParticleSystem Particles(string name, Transform parent, bool withChild = false)
+    public static ParticleSystem Particles(string name, Transform parent, bool withChild = false)
     {
         var ps = Child(name, parent, typeof(ParticleSystem), typeof(ParticleSystemRenderer)).GetComponent<ParticleSystem>();
         ps.GetComponent<ParticleSystemRenderer>().sharedMaterial = new Material(name);
@@ -22,7 +22,7 @@ public static class Player
         return ps;
     }
 
-    static AudioSource Sound(string name, Transform parent, float length)
+    public static AudioSource Sound(string name, Transform parent, float length)
     {
         var s = Child(name, parent, typeof(AudioSource)).GetComponent<AudioSource>();
         s.clip = AudioClip.Silent(name, length);
@@ -58,22 +58,25 @@ public static class Player
         return p;
     }
 
-    public static CharacterSimple Build(Vector3 position)
+    /// <summary>The player; as a ghost (its prefab for GhostPlayer) it replays a recording through InputStreamer,
+    /// on a layer of its own with trigger colliders, so it touches neither the player nor the checkpoints.</summary>
+    public static CharacterSimple Build(Vector3 position, bool ghost = false)
     {
-        var root = new GameObject("Player") { tag = "Player", layer = Layer(LayerInfo.playerLayerName) };
+        var root = new GameObject(ghost ? "Ghost" : "Player") { tag = "Player", layer = Layer(ghost ? "Ignore Raycast" : LayerInfo.playerLayerName) };
         root.transform.position = position;
         var t = root.transform;
         var rb = root.AddComponent<Rigidbody>();
         rb.angularDrag = 100;
         var stand = root.AddComponent<CapsuleCollider>();
-        stand.center = new Vector3(0, 0.3f, 0); stand.height = 1.2f; stand.radius = 0.35f;
+        stand.center = new Vector3(0, 0.3f, 0); stand.height = 1.2f; stand.radius = 0.35f; stand.isTrigger = ghost;
 
         var cs = root.AddComponent<CharacterSimple>();
+        cs.isGhost = ghost;
         cs.props = Props();
         cs.rb = rb;
         cs.levelEnterRate = 3; cs.levelExitRate = 3; cs.transitionHeight = 3;
         var crouch = Child("CrouchCollider", t, typeof(CapsuleCollider)).GetComponent<CapsuleCollider>();
-        crouch.center = new Vector3(0, 0.1f, 0); crouch.height = 0.8f; crouch.radius = 0.35f; crouch.enabled = false;
+        crouch.center = new Vector3(0, 0.1f, 0); crouch.height = 0.8f; crouch.radius = 0.35f; crouch.enabled = false; crouch.isTrigger = ghost;
         cs.crouchCol = crouch;
         var dash = Child("DashCollider", t, typeof(SphereCollider));
         dash.tag = LayerInfo.playerDashTag;
@@ -86,13 +89,14 @@ public static class Player
         cs.spinCol = spin.GetComponent<SphereCollider>();
         cs.spinCol.isTrigger = true; cs.spinCol.enabled = false;
 
-        root.AddComponent<CharacterInput>();
+        if (ghost) root.AddComponent<InputStreamer>();
+        else root.AddComponent<CharacterInput>();
         root.AddComponent<PowerupUser>().revealGeoMat = new Material("RevealGeometry");
-        root.AddComponent<CharacterTimerConnector>();
+        if (!ghost) root.AddComponent<CharacterTimerConnector>();
         var anim = Animation(root);
         var audio = Audio(root);
         var effects = Effects(root);
-        root.AddComponent<FallReset>();
+        if (!ghost) root.AddComponent<FallReset>();
 
         cs.jumpEvent.AddPersistentListener(anim, "TriggerJump");
         cs.jumpEvent.AddPersistentListener(audio, "PlayOneShotSound", 0);
@@ -117,6 +121,7 @@ public static class Player
         cs.deactivateEvent.AddPersistentListener(effects, "Deactivate");
         cs.deactivateEvent.AddPersistentListener(audio, "Deactivate");
         anim.SlideEvent.AddPersistentListener(audio, "PlaySkidSound");
+        if (ghost) return cs;
 
         var shadow = new GameObject("Shadow", typeof(MeshFilter), typeof(MeshRenderer), typeof(Shadow));
         shadow.GetComponent<MeshFilter>().sharedMesh = Mesh.Box(new Vector3(1, 1, 0.01f));

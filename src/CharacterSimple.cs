@@ -1265,9 +1265,10 @@ public class CharacterSimple : MonoBehaviour, ImpactReceiver
                 }
             }
 
-            // Ghosts and racers pass their own aim to the input source. Spin blocks grapple unless
-            // doubleLocks is set.
-            if ((!isGhost && !isRivalRacer ? input.GetGrappleButtonDown() : input.GetGrappleButtonDown(GetGrappleDir())) && !grappling && (!spinning || doubleLocks))
+            // The player hands its aim to the input source, which records it with the press; ghosts
+            // and racers take theirs from the input source. Spin blocks grapple unless doubleLocks
+            // is set.
+            if ((!isGhost && !isRivalRacer ? input.GetGrappleButtonDown(GetGrappleDir()) : input.GetGrappleButtonDown()) && !grappling && (!spinning || doubleLocks))
             {
                 if (diving)
                     CancelDive();

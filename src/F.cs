@@ -95,7 +95,7 @@ public static class F
 	{
 		// 125.5 gives 02:05.50. Minutes are not capped at 59, so 3600 gives 60:00.00.
 		return Mathf.Floor(((time / 60))).ToString("00") + ":" + Mathf.Floor((time % 60)).ToString("00")
-					+ "." + ((time * 100) % 100).ToString("00");
+					+ "." + Mathf.Floor((time * 100) % 100).ToString("00");
 	}
 
 	// Shuffles whatever is put in the array, mostly used for character customization
