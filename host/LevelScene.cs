@@ -36,14 +36,15 @@ public static class LevelScene
         Checkpoint("Checkpoint1", new Vector3(0, 0.8f, -6), pm, "SetActiveCheckpoint", true);
         Checkpoint("Checkpoint2", new Vector3(0, 0.8f, -14), pm, "SetActiveCheckpoint", true);
         Checkpoint("Goal", new Vector3(0, 0.8f, -24), pm, "EndLevel", true);
-        // West of the first checkpoint a death zone; east of the start a water pool.
-        Trigger("DeathZone", new Vector3(-4, 0.5f, -6), new Vector3(2, 1, 8)).tag = LayerInfo.deathTag;
-        var water = Trigger("WaterPool", new Vector3(12, 0.5f, 0), new Vector3(4, 1, 4));
+        // West of the first checkpoint a death zone; at the end of the east lane a water pool.
+        Trigger("DeathZone", new Vector3(-5, 0.5f, -8), new Vector3(2, 1, 4)).tag = LayerInfo.deathTag;
+        var water = Trigger("WaterPool", new Vector3(27.5f, 0.5f, 0), new Vector3(3, 1, 4));
         water.tag = LayerInfo.waterTag;
         water.layer = LayerInfo.waterLayer;
         var start = pm.startPoint.gameObject;
 
         var player = Player.Build(start.transform.position);
+        LevelProps.Build(pm);
         level.GetComponent<MainGameplay>().mainCam = Player.Camera(player.transform);
 
         new GameObject("EventSystem", typeof(EventSystem));
@@ -89,6 +90,7 @@ public static class LevelScene
         cp.Activation.AddPersistentListener(pm, method);
         if (withLight)
         {
+            cp.GetComponent<SphereCollider>().radius = 1.5f;
             var fx = Player.Child("Effects", cp.transform, typeof(CheckpointEffects)).GetComponent<CheckpointEffects>();
             fx.lightCone = Player.Child("LightCone", fx.transform, typeof(MeshFilter), typeof(MeshRenderer));
             fx.lightCone.GetComponent<MeshFilter>().sharedMesh = Mesh.Box(new Vector3(1, 1, 4));
@@ -103,7 +105,7 @@ public static class LevelScene
         return go;
     }
 
-    static GameObject Box(string name, Vector3 position, Vector3 size)
+    public static GameObject Box(string name, Vector3 position, Vector3 size)
     {
         var go = new GameObject(name, typeof(BoxCollider), typeof(MeshFilter), typeof(MeshRenderer));
         go.transform.position = position;

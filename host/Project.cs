@@ -16,6 +16,9 @@ public static class Project
             LayerInfo.conversationParticipantLeftLayerName, LayerInfo.conversationParticipantRightLayerName };
         names.CopyTo(layers, 0);
         EngineHost.layerNames = layers;
+        // Hidden geometry is solid only to the player's own queries (the reveal powerup adds its layer to them).
+        EngineHost.ignoredLayerPairs.Clear();
+        EngineHost.ignoredLayerPairs.Add((LayerInfo.playerLayer, LayerInfo.HiddenLayer));
 
         var axes = EngineHost.axes;
         axes.Clear();

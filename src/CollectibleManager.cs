@@ -68,7 +68,7 @@ public class CollectibleManager : MonoBehaviour
     public void SpawnTreacleAndCollect(Vector3 pos)
     {
         var col = treaclePool.Spawn(pos).GetComponent<Collectible>();
-        col.Collect();
+        col.Collect(false);
         trackedCollectiblesTemp.Add(col);
     }
 
@@ -93,7 +93,7 @@ public class CollectibleManager : MonoBehaviour
         if (comboCollectibles.Count > 0 && comboCollectTime == 0f)
         {
             var col = treaclePool.Spawn(comboCollectibles[0]).GetComponent<Collectible>();
-            col.Collect();
+            col.Collect(false);
             trackedCollectiblesTemp.Add(col);
             // The delay shrinks as the queue grows: with delay 0.1, a queue of 25 gives 0.05 and
             // 50 or more gives the 0.01 floor.

@@ -13,6 +13,8 @@ namespace UnityEngine
     {
         internal const int DontDestroyScene = -1;
         public static string[] layerNames = new string[32];
+        /// <summary>The physics settings' layer collision matrix: pairs of layers whose colliders don't collide.</summary>
+        public static readonly HashSet<(int, int)> ignoredLayerPairs = new HashSet<(int, int)>();
         public static readonly Dictionary<string, InputAxis> axes = new Dictionary<string, InputAxis>();
         public static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         public static readonly Dictionary<string, float> mouseAxes = new Dictionary<string, float>();

@@ -390,6 +390,8 @@ namespace UnityEngine
                     Collider a = colliders[i], b = colliders[j];
                     Rigidbody ra = a.attachedRigidbody, rb2 = b.attachedRigidbody;
                     if ((ra == null && rb2 == null) || ra == rb2 || ignored.Contains((a, b))) continue;
+                    int la = a.gameObject.layer, lb = b.gameObject.layer;
+                    if (EngineHost.ignoredLayerPairs.Contains((la, lb)) || EngineHost.ignoredLayerPairs.Contains((lb, la))) continue;
                     bool trigger = a.isTrigger || b.isTrigger;
                     // The dynamic side moves out.
                     bool aMoves = ra != null && !ra.isKinematic, bMoves = rb2 != null && !rb2.isKinematic;

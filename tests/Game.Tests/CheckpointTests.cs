@@ -76,10 +76,11 @@ public class CheckpointTests
     {
         var player = Level();
         var splash = Object.FindObjectOfType<LevelManager>().splashParticles;
-        Hold(90, KeyCode.D);
-        Assert.True(player.drowning);
+        EngineHost.held.Add(KeyCode.D);
+        Assert.True(Until(() => player.drowning));
         Assert.True(splash.isEmitting);
-        Assert.True(Flat(splash.transform.position, new Vector3(12, 0, 0)) < 2.5f);
+        Assert.True(Flat(splash.transform.position, new Vector3(27.5f, 0, 0)) < 2f);
+        EngineHost.held.Clear();
         Assert.True(Until(() => !player.dead));
         Assert.True(Flat(player.transform.position, Vector3.zero) < 0.1f);
     }
