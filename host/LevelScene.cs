@@ -45,6 +45,7 @@ public static class LevelScene
 
         var player = Player.Build(start.transform.position);
         LevelProps.Build(pm);
+        Enemies.Build(state);
         level.GetComponent<MainGameplay>().mainCam = Player.Camera(player.transform);
 
         new GameObject("EventSystem", typeof(EventSystem));
