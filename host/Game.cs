@@ -78,7 +78,7 @@ public static class Game
         {
             case Slider slider: slider.value = float.Parse(value, CultureInfo.InvariantCulture); break;
             case Toggle toggle: toggle.isOn = bool.Parse(value); break;
-            case InputField field: field.text = value; break;
+            case InputField _: EventSystem.EndEdit(go, value); break;
             case Dropdown dropdown:
                 int index = dropdown.options.FindIndex(o => o.text == value);
                 dropdown.value = index >= 0 ? index : int.Parse(value);
@@ -130,17 +130,27 @@ public static class Game
         return sb.ToString();
     }
 
-    static void Print(Transform t, StringBuilder sb)
+    /// <summary>Prints what t and its children show; a ScrollRect clips what lies outside its rect (as its mask does).</summary>
+    static void Print(Transform t, StringBuilder sb, float clipBottom = float.MinValue, float clipTop = float.MaxValue)
     {
         if (!t.gameObject.activeInHierarchy) return;
         var group = t.GetComponent<CanvasGroup>();
         if (group != null && group.enabled && group.alpha <= 0) return;
+        if (t.GetComponent<ScrollRect>() != null)
+        {
+            var corners = new Vector3[4];
+            ((RectTransform)t).GetWorldCorners(corners);
+            clipBottom = corners[0].y; clipTop = corners[1].y;
+        }
+        bool shown = t.position.y >= clipBottom && t.position.y <= clipTop;
         foreach (var g in t.GetComponents<Graphic>())
         {
-            if (!g.enabled) continue;
+            if (!g.enabled || !shown) continue;
             if (g is Text text && text.text.Length > 0) sb.AppendLine("  " + text.text.Replace("\n", " / "));
             if (g is Image image && image.filled) sb.AppendLine($"  [{t.name} {image.fillAmount:P0}]");
         }
-        for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), sb);
+        var field = t.GetComponent<InputField>();
+        if (field != null && field.enabled && shown) sb.AppendLine($"  [{t.name}: {field.text}]");
+        for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), sb, clipBottom, clipTop);
     }
 }

@@ -82,11 +82,11 @@ public static class MainMenuScene
         menu.aliasDropdown = Ui.Dropdown(t, "AntiAliasing", "Anti-aliasing", menu, "SetAntiAliasing");
         menu.shadowModeDropdown = Ui.Dropdown(t, "Shadows", "Shadows", menu, "SetShadowMode");
         menu.shadowResDropdown = Ui.Dropdown(t, "ShadowResolution", "Shadow resolution", menu, "SetShadowResolution");
-        menu.shadowSlider = Ui.Slider(t, "ShadowDistance", "Shadow distance", 0, 150, menu, "SetShadowDistance");
-        menu.lodSlider = Ui.Slider(t, "LODBias", "LOD bias", 0.3f, 2, menu, "SetLODBias");
-        menu.cameraFovSlider = Ui.Slider(t, "CameraFOV", "Camera FOV", 40, 100, menu, "SetCameraFOV");
-        menu.cameraDistanceSlider = Ui.Slider(t, "CameraDistance", "Camera distance", 2, 12, menu, "SetCameraDistance");
-        menu.npcCountSlider = Ui.Slider(t, "NPCDensity", "NPC density", 0, 1, menu, "SetNpcDensity");
+        menu.shadowSlider = Ui.Slider(t, "ShadowDistance", "Shadow distance", 0, 150, menu, "SetShadowDistance", true);
+        menu.lodSlider = Ui.Slider(t, "LODBias", "LOD bias", 0.3f, 2, menu, "SetLODBias", false);
+        menu.cameraFovSlider = Ui.Slider(t, "CameraFOV", "Camera FOV", 40, 100, menu, "SetCameraFOV", true);
+        menu.cameraDistanceSlider = Ui.Slider(t, "CameraDistance", "Camera distance", 2, 12, menu, "SetCameraDistance", false);
+        menu.npcCountSlider = Ui.Slider(t, "NPCDensity", "NPC density", 0, 1, menu, "SetNpcDensity", false);
         Ui.Button(t, "Back", "Back", menu, "PopMenu");
         return menu;
     }
@@ -96,8 +96,8 @@ public static class MainMenuScene
         var menu = Ui.Menu<AudioMenu>(canvas, "AudioMenu", "Audio");
         menu.sfxSettingsHolder = Ui.Node("SFXSettings", menu.transform).transform;
         menu.musicSettingsHolder = Ui.Node("MusicSettings", menu.transform).transform;
-        menu.sfxVolSlider = Ui.Slider(menu.sfxSettingsHolder, "SFXVolume", "SFX volume", 0, 1, menu, "SetSFXVolume");
-        menu.musicVolSlider = Ui.Slider(menu.musicSettingsHolder, "MusicVolume", "Music volume", 0, 1, menu, "SetMusicVolume");
+        menu.sfxVolSlider = Ui.Slider(menu.sfxSettingsHolder, "SFXVolume", "SFX volume", 0, 1, menu, "SetSFXVolume", false);
+        menu.musicVolSlider = Ui.Slider(menu.musicSettingsHolder, "MusicVolume", "Music volume", 0, 1, menu, "SetMusicVolume", false);
         menu.sfxPreview = menu.sfxSettingsHolder.gameObject.AddComponent<AudioSource>();
         menu.sfxPreview.clip = AudioClip.Silent("SFXPreview", 0.5f);
         menu.musicPreview = menu.musicSettingsHolder.gameObject.AddComponent<AudioSource>();
@@ -119,12 +119,24 @@ public static class MainMenuScene
         var menu = Ui.Menu<ControlsMenu>(canvas, "ControlsMenu", "Controls");
         var t = menu.transform;
         menu.inputs = new MenuInputItem[controlItems.Length];
+        // The bindings list: a 160 high ScrollRect above the menu's other controls, its content a row of 40 per input,
+        // primary and secondary buttons side by side, kept in view by ScrollRectContainSelected.
+        var list = Ui.Node("ControlsList", t, typeof(ScrollRect));
+        list.transform.localPosition = new Vector3(0, 1000, 0);
+        EngineHost.SetRectSize((RectTransform)list.transform, new Vector2(400, 160));
+        var content = Ui.Node("Content", list.transform);
+        EngineHost.SetRectSize((RectTransform)content.transform, new Vector2(400, 40 * controlItems.Length));
+        list.GetComponent<ScrollRect>().verticalNormalizedPosition = 1;
+        list.AddComponent<ScrollRectContainSelected>().scrollRate = 2;
         for (int i = 0; i < controlItems.Length; i++)
         {
-            var row = Ui.Node(controlItems[i].name, t);
+            var row = Ui.Node(controlItems[i].name, content.transform);
+            row.transform.localPosition = new Vector3(0, 20 * controlItems.Length - 20 - 40 * i, 0);
+            EngineHost.SetRectSize((RectTransform)row.transform, new Vector2(400, 40));
             Ui.Label(row.transform, "Name", controlItems[i].name);
             var primary = Ui.Button(row.transform, controlItems[i].name + " Primary", "");
             var secondary = Ui.Button(row.transform, controlItems[i].name + " Secondary", "");
+            secondary.transform.localPosition = new Vector3(150, 0, 0);
             menu.inputs[i] = new MenuInputItem
             {
                 inputName = controlItems[i].name, is2D = controlItems[i].is2D,
@@ -138,11 +150,11 @@ public static class MainMenuScene
         menu.cameraZoomScrollWheelToggle = Ui.Toggle(t, "ScrollWheelZoom", "Scroll wheel zoom", menu, "SetCameraZoomScrollWheel");
         menu.invertCameraXToggle = Ui.Toggle(t, "InvertX", "Invert camera X", menu, "SetInvertCameraX");
         menu.invertCameraYToggle = Ui.Toggle(t, "InvertY", "Invert camera Y", menu, "SetInvertCameraY");
-        menu.cameraMouseSensitivitySlider = Ui.Slider(t, "MouseSensitivity", "Mouse sensitivity", 1, 50, menu, "SetCameraMouseSensitivity");
-        menu.cameraStickSensitivitySlider = Ui.Slider(t, "StickSensitivity", "Stick sensitivity", 1, 50, menu, "SetCameraStickSensitivity");
-        menu.cameraZoomSpeedMouseSlider = Ui.Slider(t, "ZoomSpeedMouse", "Mouse zoom speed", 1, 50, menu, "SetCameraZoomSpeedMouse");
-        menu.cameraZoomSpeedGamepadSlider = Ui.Slider(t, "ZoomSpeedGamepad", "Gamepad zoom speed", 1, 50, menu, "SetCameraZoomSpeedGamepad");
-        menu.inputDeadZoneSlider = Ui.Slider(t, "DeadZone", "Dead zone", 0, 0.5f, menu, "SetInputDeadZone");
+        menu.cameraMouseSensitivitySlider = Ui.Slider(t, "MouseSensitivity", "Mouse sensitivity", 1, 50, menu, "SetCameraMouseSensitivity", true);
+        menu.cameraStickSensitivitySlider = Ui.Slider(t, "StickSensitivity", "Stick sensitivity", 1, 50, menu, "SetCameraStickSensitivity", true);
+        menu.cameraZoomSpeedMouseSlider = Ui.Slider(t, "ZoomSpeedMouse", "Mouse zoom speed", 1, 50, menu, "SetCameraZoomSpeedMouse", true);
+        menu.cameraZoomSpeedGamepadSlider = Ui.Slider(t, "ZoomSpeedGamepad", "Gamepad zoom speed", 1, 50, menu, "SetCameraZoomSpeedGamepad", true);
+        menu.inputDeadZoneSlider = Ui.Slider(t, "DeadZone", "Dead zone", 0, 0.5f, menu, "SetInputDeadZone", false);
         Ui.Button(t, "ResetDefaults", "Reset to defaults", menu, "PushMenu", mm.confirmationMenu);
         Ui.Button(t, "Back", "Back", menu, "PopMenu");
 

@@ -43,13 +43,19 @@ public static class Ui
         return t;
     }
 
-    public static Slider Slider(Transform parent, string name, string label, float min, float max, UnityEngine.Object target = null, string method = null)
+    /// <summary>A slider paired with an input field through SliderInputField: the slider's changes show in the field,
+    /// and the field's end of edit sets the slider (whole numbers or not).</summary>
+    public static Slider Slider(Transform parent, string name, string label, float min, float max, UnityEngine.Object target, string method, bool whole)
     {
-        var s = Node(name, parent, typeof(Slider)).GetComponent<Slider>();
+        var pair = Node(name + "Pair", parent, typeof(SliderInputField)).GetComponent<SliderInputField>();
+        Label(pair.transform, "Label", label);
+        var s = Node(name, pair.transform, typeof(Slider)).GetComponent<Slider>();
         s.minValue = min;
         s.maxValue = max;
-        Label(s.transform, "Label", label);
+        var field = Node(name + "Field", pair.transform, typeof(InputField)).GetComponent<InputField>();
         if (target != null) s.onValueChanged.AddPersistentListener(target, method);
+        s.onValueChanged.AddPersistentListener(pair, "SliderEdit");
+        field.onEndEdit.AddPersistentListener(pair, whole ? "FieldEndEdit" : "FieldEndEditFloat");
         return s;
     }
 

@@ -33,6 +33,9 @@ namespace UnityEngine
         static readonly List<Action> endOfFrame = new List<Action>();
         static int sceneHandles;
 
+        /// <summary>A UI rect's size, as the scene gives it (its position is the Transform's).</summary>
+        public static void SetRectSize(RectTransform rect, Vector2 size) => rect.size = size;
+
         /// <summary>Makes what the action creates an asset (a prefab): no messages, not found by FindObjectOfType.</summary>
         public static T Asset<T>(Func<T> make)
         {

@@ -149,9 +149,12 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
         OnChangeEvent changed = new OnChangeEvent();
+        SubmitEvent endEdit = new SubmitEvent();
         string current = "";
         public OnChangeEvent onValueChanged { get => changed; set => changed = value; }
+        public SubmitEvent onEndEdit { get => endEdit; set => endEdit = value; }
         public string text
         {
             get => current;
@@ -161,9 +164,23 @@ namespace UnityEngine.UI
 
     public class Scrollbar : Selectable { }
 
+    /// <summary>Scrolls its first child (the content) vertically inside its own rect: at 1 the content's top is at
+    /// the rect's top, at 0 its bottom at the rect's bottom.</summary>
     public class ScrollRect : MonoBehaviour
     {
-        public float verticalNormalizedPosition { get; set; } = 1;
+        float vertical = 1;
+        public float verticalNormalizedPosition
+        {
+            get => vertical;
+            set
+            {
+                vertical = Mathf.Clamp01(value);
+                if (transform.childCount == 0 || !(transform is RectTransform view) || !(transform.GetChild(0) is RectTransform content)) return;
+                float top = view.size.y / 2, range = Mathf.Max(0, content.size.y - view.size.y);
+                var p = content.localPosition;
+                content.localPosition = new Vector3(p.x, top - content.size.y / 2 + (1 - vertical) * range, p.z);
+            }
+        }
     }
 }
 
@@ -180,11 +197,38 @@ namespace UnityEngine.EventSystems
 
         public void SetSelectedGameObject(GameObject go) => selected = go;
 
-        // The input module's part: a "Submit" press clicks the selected Button or Toggle.
+        static float lastVertical;
+
+        // The input module's part: a "Vertical" press moves the selection to the nearest interactable control above
+        // or below (automatic navigation); a "Submit" press clicks the selected Button or Toggle.
         internal static void ProcessInput()
         {
+            float vertical = Input.GetAxisRaw("Vertical"), last = lastVertical;
+            lastVertical = vertical;
             if (current == null || !current.isActiveAndEnabled || current.selected == null) return;
+            if (vertical != 0 && last == 0) Navigate(Mathf.Sign(vertical));
             if (Input.GetButtonDown("Submit")) Click(current.selected);
+        }
+
+        static void Navigate(float up)
+        {
+            Vector3 from = current.selected.transform.position;
+            var next = Object.FindObjectsOfType<UI.Selectable>()
+                .Where(s => s.gameObject != current.selected && s.IsInteractable() && (s.transform.position.y - from.y) * up > 0.01f)
+                .OrderBy(s => (s.transform.position - from).sqrMagnitude).FirstOrDefault();
+            if (next != null) current.selected = next.gameObject;
+        }
+
+        /// <summary>Not Unity API: typing text into an InputField and confirming it (what the keyboard does); an
+        /// exception in an onEndEdit listener is logged, as the input module does.</summary>
+        public static bool EndEdit(GameObject go, string text)
+        {
+            var field = go.GetComponent<UI.InputField>();
+            if (field == null || !field.IsInteractable()) return false;
+            field.text = text;
+            try { field.onEndEdit.Invoke(field.text); }
+            catch (Exception e) { Debug.LogException(e.InnerException ?? e); }
+            return true;
         }
 
         /// <summary>Not Unity API: the pointer's click on a UI object (what a mouse click does). False when it can't be clicked.</summary>

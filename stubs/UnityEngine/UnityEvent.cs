@@ -34,6 +34,8 @@ namespace UnityEngine.Events
                 object[] use = args.Length > 0 ? args : dynamicArgs;
                 var m = EngineHost.FindMethod(target.GetType(), method, use)
                     ?? (target.GetType().GetProperty(method)?.SetMethod);
+                // A call wired with no argument (a void method) on an event that has one.
+                if (m == null && args.Length == 0 && (m = EngineHost.FindMethod(target.GetType(), method, args)) != null) use = args;
                 if (m == null) { Debug.LogError("Missing method " + method + " on " + target); continue; }
                 m.Invoke(target, use);
             }
