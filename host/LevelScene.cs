@@ -65,6 +65,7 @@ public static class LevelScene
         hud.countdownText = Ui.Label(hud.transform, "Countdown", "");
         hud.raceFinishText = Ui.Label(hud.transform, "RaceFinish", "");
         hud.raceRestartText = Ui.Label(hud.transform, "RaceRestart", "");
+        LevelParts.Build(level.GetComponent<MainGameplay>().mainCam.transform, hud.transform);
 
         var canvas = Ui.Node("MenuCanvas", null, typeof(CanvasGroup), typeof(MenuManager));
         var mm = canvas.GetComponent<MenuManager>();

@@ -45,7 +45,8 @@ namespace UnityEngine
         AudioClip clipValue;
         double startDsp = double.NaN;
         public AudioClip clip { get => clipValue; set { clipValue = value; startDsp = double.NaN; } }
-        public float volume { get; set; } = 1;
+        float volumeValue = 1, pendingTime;
+        public float volume { get => volumeValue; set => volumeValue = Mathf.Clamp01(value); }
         public float pitch { get; set; } = 1;
         public bool loop { get; set; }
         public bool ignoreListenerPause { get; set; }
@@ -65,9 +66,14 @@ namespace UnityEngine
                 double t = Math.Max(0, (AudioSettings.dspTime - startDsp) * Math.Abs(pitch));
                 return (float)(loop && clipValue.length > 0 ? t % clipValue.length : Math.Min(t, clipValue.length));
             }
-            set { if (!double.IsNaN(startDsp)) startDsp = AudioSettings.dspTime - value / Math.Max(1e-3f, Math.Abs(pitch)); }
+            set
+            {
+                // Set while stopped, it is where the next Play starts.
+                if (double.IsNaN(startDsp)) pendingTime = value;
+                else startDsp = AudioSettings.dspTime - value / Math.Max(1e-3f, Math.Abs(pitch));
+            }
         }
-        public void Play() => startDsp = AudioSettings.dspTime;
+        public void Play() { startDsp = AudioSettings.dspTime - pendingTime / Math.Max(1e-3f, Math.Abs(pitch)); pendingTime = 0; }
         public void PlayScheduled(double time) => startDsp = time;
         public void PlayOneShot(AudioClip c) { }
         public void PlayOneShot(AudioClip c, float volumeScale) { }
@@ -116,6 +122,9 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => properties[name] = value;
         public void SetVector(string name, Vector4 value) => properties[name] = value;
         public void SetTextureOffset(string name, Vector2 value) => properties[name + "_ST"] = value;
+        public float GetFloat(string name) => properties.TryGetValue(name, out var v) && v is float f ? f : 0;
+        public Vector4 GetVector(string name) => properties.TryGetValue(name, out var v) && v is Vector4 f ? f : default;
+        public Vector2 GetTextureOffset(string name) => properties.TryGetValue(name + "_ST", out var v) && v is Vector2 f ? f : Vector2.zero;
     }
 
     public class Renderer : Component

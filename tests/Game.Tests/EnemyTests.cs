@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -72,9 +73,11 @@ public class EnemyTests
         Assert.True(Until(() => !balls[0].isSpawning));
         Assert.True(part.localPosition.y > depth + 0.9f, "and rise into place");
 
+        var lavaSpawns = new List<float>();
+        Object.FindObjectOfType<EnemyManager>().SpawnEvent.AddListener(sm => { if (sm.name == "LavaSpawn") lavaSpawns.Add(Time.time); });
         IntoTheTrigger();
-        Assert.Single(Active<BallEnemy>());
-        Assert.True(Until(() => Active<BallEnemy>().Length == 2, 60), "the trigger's lava balls rise one after another");
+        Assert.True(Until(() => Active<BallEnemy>().Length == 2, 60));
+        Assert.True(lavaSpawns[1] > lavaSpawns[0], "the trigger's lava balls rise one after another");
         Assert.Equal(new[] { "BladeEnemy", "DiveEnemy", "LavaBallEnemy", "LavaBallEnemy" }, Active<Enemy>().Select(e => e.name.Replace("(Clone)", "")).OrderBy(n => n));
     }
 
