@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -146,7 +147,8 @@ public static class Game
         foreach (var g in t.GetComponents<Graphic>())
         {
             if (!g.enabled || !shown) continue;
-            if (g is Text text && text.text.Length > 0) sb.AppendLine("  " + text.text.Replace("\n", " / "));
+            // Rich text shows without its tags.
+            if (g is Text text && text.text.Length > 0) sb.AppendLine("  " + Regex.Replace(text.text, "</?(b|i|color|size)(=[^>]*)?>", "").Replace("\n", " / "));
             if (g is Image image && image.filled) sb.AppendLine($"  [{t.name} {image.fillAmount:P0}]");
         }
         var field = t.GetComponent<InputField>();

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 public static class LevelScene
 {
-    public static void Build()
+    public static void Build(bool hub)
     {
         var spawner = new GameObject("PersistentSpawner").AddComponent<PersistentSpawner>();
         spawner.prefab = Persistent.Prefab;
@@ -81,6 +81,8 @@ public static class LevelScene
         end.timeText = Ui.Label(end.transform, "Time", "");
         end.newRecordText = Ui.Label(end.transform, "NewRecord", "New record!").gameObject;
         end.firstSelected = Ui.Button(end.transform, "Continue", "Continue", end, "QuitLevel").gameObject;
+
+        if (hub) HubScene.Build(level, player, level.GetComponent<MainGameplay>().mainCam, mm, canvas.transform);
     }
 
     /// <summary>A checkpoint: a trigger sphere whose Activation calls the player manager; with a light cone that its effects animate.</summary>

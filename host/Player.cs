@@ -59,10 +59,11 @@ public static class Player
     }
 
     /// <summary>The player; as a ghost (its prefab for GhostPlayer) it replays a recording through InputStreamer,
-    /// on a layer of its own with trigger colliders, so it touches neither the player nor the checkpoints.</summary>
-    public static CharacterSimple Build(Vector3 position, bool ghost = false)
+    /// on a layer of its own with trigger colliders, so it touches neither the player nor the checkpoints. A named
+    /// NPC is the same character standing at its spot (LevelNPC), its input an InputStreamer that plays nothing.</summary>
+    public static CharacterSimple Build(Vector3 position, bool ghost = false, string npc = null)
     {
-        var root = new GameObject(ghost ? "Ghost" : "Player") { tag = "Player", layer = Layer(ghost ? "Ignore Raycast" : LayerInfo.playerLayerName) };
+        var root = new GameObject(npc ?? (ghost ? "Ghost" : "Player")) { tag = npc == null ? "Player" : "Untagged", layer = Layer(ghost ? "Ignore Raycast" : LayerInfo.playerLayerName) };
         root.transform.position = position;
         var t = root.transform;
         var rb = root.AddComponent<Rigidbody>();
@@ -89,10 +90,10 @@ public static class Player
         cs.spinCol = spin.GetComponent<SphereCollider>();
         cs.spinCol.isTrigger = true; cs.spinCol.enabled = false;
 
-        if (ghost) root.AddComponent<InputStreamer>();
+        if (ghost || npc != null) root.AddComponent<InputStreamer>();
         else root.AddComponent<CharacterInput>();
         root.AddComponent<PowerupUser>().revealGeoMat = new Material("RevealGeometry");
-        if (!ghost) root.AddComponent<CharacterTimerConnector>();
+        if (!ghost && npc == null) root.AddComponent<CharacterTimerConnector>();
         var anim = Animation(root);
         var audio = Audio(root);
         var effects = Effects(root);
@@ -122,6 +123,11 @@ public static class Player
         cs.deactivateEvent.AddPersistentListener(audio, "Deactivate");
         anim.SlideEvent.AddPersistentListener(audio, "PlaySkidSound");
         if (ghost) return cs;
+        if (npc != null)
+        {
+            root.AddComponent<LevelNPC>();
+            return cs;
+        }
 
         var shadow = new GameObject("Shadow", typeof(MeshFilter), typeof(MeshRenderer), typeof(Shadow));
         shadow.GetComponent<MeshFilter>().sharedMesh = Mesh.Box(new Vector3(1, 1, 0.01f));

@@ -47,7 +47,7 @@ public static class Project
 
         EngineHost.scenes.Clear();
         EngineHost.RegisterScene("MainMenu", MainMenuScene.Build);
-        foreach (var level in Levels) EngineHost.RegisterScene(level, LevelScene.Build);
+        foreach (var level in Levels) EngineHost.RegisterScene(level, () => LevelScene.Build(level == "Hub"));
     }
 
     public static readonly string[] MouseAxisNames = { "Mouse X", "Mouse Y", "Mouse Left", "Mouse Right", "Mouse Middle", "Mouse ScrollWheel" };

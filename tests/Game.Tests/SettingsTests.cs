@@ -80,7 +80,7 @@ public class SettingsTests
     {
         string dir = TestData.Start();
         Open("Settings", "Controls", "Jump Primary");
-        Assert.Contains("Press a button for: <b>Jump</b>", Game.Screen());
+        Assert.Contains("Press a button for: Jump", Game.Screen());
         Game.Press(KeyCode.J);
         Game.Frames(30);
         Assert.Equal("J", Label("Jump Primary"));

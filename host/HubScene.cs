@@ -1,0 +1,183 @@
+// What the Hub holds beyond a level: a guide to talk to (conversation manager, actors, conversation asset and
+// menu, confirmation, blur pause, the teleport setup that places the actors), and a crowd of NPCs on
+// waypoints, chairs and a stand zone, west of the north lane.
+using UnityEngine;
+
+public static class HubScene
+{
+    static T Asset<T>(string name) where T : ScriptableObject
+    {
+        var a = ScriptableObject.CreateInstance<T>();
+        a.name = name;
+        return a;
+    }
+
+    static ConversationPiece Piece(ConversationActorProfile you, ConversationActorProfile guide, int speaker, Conversation.EmoteAnim guideEmote, string line, GameObject item = null)
+    {
+        var p = Asset<ConversationPiece>(line);
+        p.actor0 = you; p.actor1 = guide; p.speaker = speaker; p.emote1 = guideEmote; p.dialogue = line; p.item = item;
+        return p;
+    }
+
+    /// <summary>A character that takes part in conversations: its profile, the spot its camera looks from, the layer changer.</summary>
+    static void Actor(CharacterSimple cs, ConversationActorProfile profile)
+    {
+        var actor = cs.gameObject.AddComponent<ConversationActor>();
+        actor.profile = profile;
+        actor.anim = cs.GetComponentInChildren<Animator>();
+        actor.camSetup = Player.Child("CamSetup", cs.transform).transform;
+        actor.camSetup.localPosition = new Vector3(0.6f, 1.4f, 1.8f);
+        actor.camSetup.localRotation = Quaternion.LookRotation(Vector3.back, Vector3.up);
+        cs.gameObject.AddComponent<RendererLayerChanger>();
+        cs.gameObject.AddComponent<ImportantObject>().name = cs.name;
+    }
+
+    static Transform ConversationCamera(string name)
+    {
+        var go = new GameObject(name, typeof(Camera));
+        go.GetComponent<Camera>().enabled = false;
+        return go.transform;
+    }
+
+    public static void Build(GameObject level, CharacterSimple player, CameraSimple camera, MenuManager mm, Transform canvas)
+    {
+        var modes = level.GetComponent<ModeManager>();
+        var gameplay = level.GetComponent<MainGameplay>();
+        var you = Asset<ConversationActorProfile>("You");
+        you.actorName = "You";
+        var guideProfile = Asset<ConversationActorProfile>("Guide");
+        guideProfile.actorName = "Guide";
+
+        var guide = Player.Build(new Vector3(-2.5f, 0.8f, 8), npc: "Guide");
+        guide.transform.rotation = Quaternion.LookRotation(Vector3.right, Vector3.up);
+        Actor(player, you);
+        Actor(guide, guideProfile);
+        camera.gameObject.AddComponent<ImportantObject>().name = "Camera";
+
+        // Where the conversation puts its actors: facing each other beside the guide's spot.
+        var setup = new GameObject("ConversationSetup").AddComponent<TeleportSetup>();
+        foreach (var (name, x, facing) in new[] { ("Player", -0.8f, Vector3.left), ("Guide", -2.5f, Vector3.right), ("Camera", 0f, Vector3.forward) })
+        {
+            var marker = LevelScene.Box(name, new Vector3(x, 0.8f, 8), new Vector3(0.5f, 1.6f, 0.5f));
+            Object.DestroyImmediate(marker.GetComponent<BoxCollider>());
+            marker.transform.rotation = Quaternion.LookRotation(facing, Vector3.up);
+            marker.transform.SetParent(setup.transform, true);
+        }
+
+        var gift = EngineHost.Asset(() =>
+        {
+            var go = new GameObject("Gift", typeof(MeshFilter), typeof(MeshRenderer), typeof(RendererLayerChanger));
+            go.GetComponent<MeshFilter>().sharedMesh = Mesh.Box(Vector3.one * 0.5f);
+            return go;
+        });
+        var talk = Asset<Conversation>("GuideTalk");
+        talk.confirmationKey = "RaceQuestion";
+        talk.pieces = new System.Collections.Generic.List<ConversationPiece>
+        {
+            Piece(you, guideProfile, 1, Conversation.EmoteAnim.Happy, "Welcome to the hub!"),
+            Piece(you, guideProfile, 0, Conversation.EmoteAnim.Curious, "Thanks. What is there to do?"),
+            Piece(you, guideProfile, 1, Conversation.EmoteAnim.Impressed, "Take this, and try the race.", gift),
+        };
+
+        var prompt = Ui.Node("InteractCanvas", guide.transform);
+        prompt.transform.localPosition = new Vector3(0, 2.2f, 0);
+        Ui.Label(prompt.transform, "Prompt", "");
+        var interactable = guide.gameObject.AddComponent<Interactable>();
+        interactable.interactCanvas = prompt;
+        interactable.radius = 3;
+        interactable.interactEvent.AddPersistentListener(modes, "SetActivationData", talk);
+        interactable.interactEvent.AddPersistentListener(modes, "SetActiveTeleport", setup);
+
+        var menu = mm.conversationMenu = Ui.Menu<ConversationMenu>(canvas, "ConversationMenu", null);
+        menu.actorName0 = Ui.Label(menu.transform, "ActorName0", "");
+        menu.actorName1 = Ui.Label(menu.transform, "ActorName1", "");
+        menu.dialogue = Ui.Label(menu.transform, "Dialogue", "");
+        menu.skipFiller = Ui.Image(menu.transform, "SkipFiller", true);
+
+        var blur = new GameObject("BlurPause").AddComponent<BlurPause>();
+        blur.pauseTexture = new RenderTexture(320, 180, 24);
+        blur.pauseImage = Ui.Node("PauseImage", canvas, typeof(UnityEngine.UI.RawImage)).GetComponent<UnityEngine.UI.RawImage>();
+        blur.pauseImage.enabled = false;
+        blur.mainCam = camera.GetComponent<Camera>();
+        blur.fadeTransition = Object.FindObjectOfType<BlackFadeTransition>();
+        blur.transitionRate = 3;
+
+        var confirmations = new GameObject("Confirmations", typeof(ConfirmationsContainer));
+        var question = Player.Child("RaceQuestion", confirmations.transform, typeof(ConfirmationItem)).GetComponent<ConfirmationItem>();
+        question.confirmationText = "Are you ready to race?";
+        question.positiveEvent.AddPersistentListener(modes, "ActivateMode", gameplay);
+        question.negativeEvent.AddPersistentListener(modes, "ActivateMode", gameplay);
+
+        var conversation = new GameObject("ConversationManager").AddComponent<ConversationManager>();
+        conversation.actor0Cam = ConversationCamera("Actor0Cam");
+        conversation.actor1Cam = ConversationCamera("Actor1Cam");
+        conversation.itemCam = ConversationCamera("ItemCam");
+        conversation.mainCam = camera;
+        conversation.conversationEndEventFallback.AddPersistentListener(modes, "ActivateMode", gameplay);
+        interactable.interactEvent.AddPersistentListener(modes, "ActivateMode", conversation);
+
+        Crowd(level, player);
+    }
+
+    /// <summary>The crowd: walkers on a loop of waypoints (one branch leads into a pond), sitters on two chairs, standers in a zone.</summary>
+    static void Crowd(GameObject level, CharacterSimple player)
+    {
+        NPCWaypoint Waypoint(string name, Vector3 position)
+        {
+            var w = new GameObject(name, typeof(NPCWaypoint)).GetComponent<NPCWaypoint>();
+            w.transform.position = position;
+            w.radius = 1;
+            return w;
+        }
+        var loop = new[] { Waypoint("Waypoint0", new Vector3(-5, 0, 3)), Waypoint("Waypoint1", new Vector3(-5, 0, 15)), Waypoint("Waypoint2", new Vector3(-1.5f, 0, 15)), Waypoint("Waypoint3", new Vector3(-1.5f, 0, 3)) };
+        for (int i = 0; i < loop.Length; i++) loop[i].nextPoint = loop[(i + 1) % loop.Length];
+        loop[1].alternatePoint = Waypoint("PondWaypoint", new Vector3(-5.5f, 0, 20));
+        loop[1].alternatePoint.nextPoint = loop[0];
+        var pond = LevelScene.Box("Pond", new Vector3(-5.5f, 0.5f, 20), new Vector3(3, 1, 3));
+        pond.GetComponent<BoxCollider>().isTrigger = true;
+        pond.tag = LayerInfo.waterTag;
+        pond.layer = LayerInfo.waterLayer;
+
+        var chairs = new Transform[2];
+        for (int i = 0; i < chairs.Length; i++)
+        {
+            chairs[i] = LevelScene.Box("Chair" + i, new Vector3(-7, 0.25f, 10 + 1.2f * i), new Vector3(0.8f, 0.5f, 0.8f)).transform;
+            chairs[i].rotation = Quaternion.LookRotation(Vector3.right, Vector3.up);
+        }
+        var zone = LevelScene.Box("StandZone", new Vector3(-4.5f, 0.5f, 26), new Vector3(3, 1, 3));
+        zone.GetComponent<BoxCollider>().isTrigger = true;
+        zone.AddComponent<StandZone>().standDir = Vector3.back;
+
+        var npcs = level.AddComponent<NPCManager>();
+        npcs.prefabs = new[] { NpcPrefab("Walker"), NpcPrefab("Stroller") };
+        npcs.npcCount = 3; npcs.npcSitCount = 2; npcs.npcStandCount = 2;
+        npcs.chairs = chairs;
+        // A ChairGroup has only its copying constructor; the scene's data makes it as the serializer does.
+        var group = (ChairGroup)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ChairGroup));
+        group.chairs = new System.Collections.Generic.List<Transform>(chairs);
+        group.prefabs = new System.Collections.Generic.List<GameObject>();
+        npcs.chairGroups = new[] { group };
+        npcs.standZones = new[] { zone.GetComponent<BoxCollider>() };
+        npcs.player = player.transform;
+    }
+
+    static GameObject NpcPrefab(string name) => EngineHost.Asset(() =>
+    {
+        var go = new GameObject(name, typeof(Rigidbody), typeof(CapsuleCollider), typeof(Animator)) { layer = LayerMask.NameToLayer("Ignore Raycast") };
+        go.GetComponent<CapsuleCollider>().height = 1.6f;
+        go.GetComponent<CapsuleCollider>().radius = 0.3f;
+        var body = Player.Child("Body", go.transform, typeof(MeshFilter), typeof(MeshRenderer));
+        body.GetComponent<MeshFilter>().sharedMesh = Mesh.Box(new Vector3(0.5f, 1.6f, 0.3f));
+        var npc = go.AddComponent<NPC>();
+        npc.body = body.transform;
+        npc.hitSound = Player.Sound("HitSound", go.transform, 0.3f);
+        npc.yellSound = Player.Sound("YellSound", go.transform, 0.5f);
+        npc.hitClips = new[] { AudioClip.Silent("Hit", 0.3f) };
+        npc.targetSpeed = 1.5f; npc.accel = 0.2f; npc.sideVelDecel = 0.5f; npc.turnRate = 4;
+        npc.stumbleDuration = 1; npc.stumbleForce = 0.3f; npc.animWalkSpeed = 1;
+        npc.sitOffset = new Vector3(0, 0.55f, 0);
+        npc.groundCastDistance = 1.2f; npc.groundMask = LayerMask.GetMask("Default"); npc.groundedDrag = 7;
+        npc.StumbleEvent.AddPersistentListener(npc, "PlayHitSound");
+        return go;
+    });
+}
