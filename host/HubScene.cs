@@ -39,7 +39,7 @@ public static class HubScene
         return go.transform;
     }
 
-    public static void Build(GameObject level, CharacterSimple player, CameraSimple camera, MenuManager mm, Transform canvas)
+    public static void Build(GameObject level, CharacterSimple player, CameraSimple camera, MenuManager mm, Transform canvas, PrototypeUI hud)
     {
         var modes = level.GetComponent<ModeManager>();
         var gameplay = level.GetComponent<MainGameplay>();
@@ -117,6 +117,84 @@ public static class HubScene
         interactable.interactEvent.AddPersistentListener(modes, "ActivateMode", conversation);
 
         Crowd(level, player);
+        Race(modes, gameplay, player, camera, hud);
+    }
+
+    /// <summary>The race on the west ground beyond the pit (x -30 to -16): start points at z -20, race checkpoints at
+    /// z -10, 0, 10 and the finish at 20, the rival's waypoints on past the finish to the north wall; the way in is
+    /// the race flag east of the start point.</summary>
+    static void Race(ModeManager modes, MainGameplay gameplay, CharacterSimple player, CameraSimple camera, PrototypeUI hud)
+    {
+        player.gameObject.AddComponent<RaceParticipant>();
+        var rival = Player.Build(new Vector3(-19, 0.8f, -24), npc: "Rival", rival: true);
+        rival.gameObject.AddComponent<RaceParticipant>();
+
+        Transform Point(string name, Vector3 position)
+        {
+            var t = new GameObject(name).transform;
+            t.position = position;
+            t.rotation = Quaternion.LookRotation(Vector3.forward, Vector3.up);
+            return t;
+        }
+
+        RaceCheckpoint next = null;
+        foreach (float z in new[] { 20f, 10f, 0f, -10f })
+        {
+            var cp = LevelScene.Box(z == 20 ? "RaceFinish" : "RaceCheckpoint" + (z + 20) / 10, new Vector3(-23, 1, z), new Vector3(10, 10, 1));
+            cp.GetComponent<BoxCollider>().isTrigger = true;
+            var c = cp.AddComponent<RaceCheckpoint>();
+            c.nextPoint = next;
+            next = c;
+        }
+
+        RaceRivalWaypoint Waypoint(string name, Vector3 position, RaceRivalWaypoint.WaypointType type, RaceRivalWaypoint after, float radius = 1.5f)
+        {
+            var w = new GameObject(name).AddComponent<RaceRivalWaypoint>();
+            w.transform.position = position;
+            w.type = type;
+            w.radius = radius;
+            w.nextPoint = after;
+            return w;
+        }
+        var wall = Waypoint("RivalWaypoint5", new Vector3(-21, 1, 28.5f), RaceRivalWaypoint.WaypointType.Run, null);
+        var grapple = Waypoint("RivalWaypoint4", new Vector3(-21, 1, 18), RaceRivalWaypoint.WaypointType.Grapple, wall);
+        grapple.height = 5;
+        var dash = Waypoint("RivalWaypoint3", new Vector3(-21, 1, 6), RaceRivalWaypoint.WaypointType.Run, grapple);
+        dash.actions = new[] { new RaceRivalWaypoint.WaypointAction { type = RaceRivalWaypoint.ActionType.Dash, delay = 0.2f } };
+        var jump = Waypoint("RivalWaypoint2", new Vector3(-21, 1, -4), RaceRivalWaypoint.WaypointType.Jump, dash);
+        var first = Waypoint("RivalWaypoint1", new Vector3(-21, 1, -14), RaceRivalWaypoint.WaypointType.Run, jump);
+        // A block in the rival's lane that it runs into and can't pass: after the waypoint's reach time it is moved on.
+        LevelScene.Box("RivalBlock", new Vector3(-21, 1.5f, -9), new Vector3(2, 3, 0.5f));
+
+        var racing = new GameObject("RaceManager").AddComponent<RaceManager>();
+        racing.player = player.gameObject;
+        racing.rivals = new[] { rival.gameObject };
+        racing.playerStartPoint = Point("PlayerStart", new Vector3(-25, 0.8f, -20));
+        racing.rivalStartPoints = new[] { Point("RivalStart", new Vector3(-21, 0.8f, -20)) };
+        racing.StartCheckpoint = next;
+        racing.StartWaypoints = new[] { first };
+        racing.endCheckpoint = Point("RaceEnd", new Vector3(-23, 0.8f, 22));
+        // The end spot's up is where its camera looks (south) and racers face the other way; its local z is sideways.
+        racing.endCheckpoint.rotation = Quaternion.LookRotation(Vector3.right, Vector3.back);
+        racing.endWalkOffset = new Vector3(0, -2, 0);
+        racing.endCamPos = new Vector3(-1.5f, -6, 0);
+        racing.endCam = new GameObject("RaceEndCamera").AddComponent<FunctionMover>();
+        racing.mainCam = camera;
+        racing.countdownText = hud.countdownText;
+        racing.positionText = hud.racePositionText;
+        racing.finishText = hud.raceFinishText;
+        racing.restartText = hud.raceRestartText;
+        racing.raceEndEvent.AddPersistentListener(camera.GetComponent<CameraController>(), "TransitionTo", racing.endCam);
+        racing.resultsEndEvent.AddPersistentListener(modes, "ActivateMode", gameplay);
+        racing.resultsEndEventLoss.AddPersistentListener(modes, "ActivateMode", gameplay);
+
+        var flag = LevelScene.Box("RaceFlag", new Vector3(2, 1, -3), new Vector3(0.2f, 2, 0.2f));
+        var prompt = Ui.Node("InteractCanvas", flag.transform);
+        Ui.Label(prompt.transform, "Prompt", "");
+        var way = flag.AddComponent<Interactable>();
+        way.interactCanvas = prompt;
+        way.radius = 2.5f;
+        way.interactEvent.AddPersistentListener(modes, "ActivateMode", racing);
     }
 
     /// <summary>The crowd: walkers on a loop of waypoints (one branch leads into a pond), sitters on two chairs, standers in a zone.</summary>

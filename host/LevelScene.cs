@@ -82,7 +82,7 @@ public static class LevelScene
         end.newRecordText = Ui.Label(end.transform, "NewRecord", "New record!").gameObject;
         end.firstSelected = Ui.Button(end.transform, "Continue", "Continue", end, "QuitLevel").gameObject;
 
-        if (hub) HubScene.Build(level, player, level.GetComponent<MainGameplay>().mainCam, mm, canvas.transform);
+        if (hub) HubScene.Build(level, player, level.GetComponent<MainGameplay>().mainCam, mm, canvas.transform, hud);
     }
 
     /// <summary>A checkpoint: a trigger sphere whose Activation calls the player manager; with a light cone that its effects animate.</summary>

@@ -60,8 +60,9 @@ public static class Player
 
     /// <summary>The player; as a ghost (its prefab for GhostPlayer) it replays a recording through InputStreamer,
     /// on a layer of its own with trigger colliders, so it touches neither the player nor the checkpoints. A named
-    /// NPC is the same character standing at its spot (LevelNPC), its input an InputStreamer that plays nothing.</summary>
-    public static CharacterSimple Build(Vector3 position, bool ghost = false, string npc = null)
+    /// NPC is the same character standing at its spot (LevelNPC), its input an InputStreamer that plays nothing; a
+    /// rival racer's input is its RaceRivalAgent.</summary>
+    public static CharacterSimple Build(Vector3 position, bool ghost = false, string npc = null, bool rival = false)
     {
         var root = new GameObject(npc ?? (ghost ? "Ghost" : "Player")) { tag = npc == null ? "Player" : "Untagged", layer = Layer(ghost ? "Ignore Raycast" : LayerInfo.playerLayerName) };
         root.transform.position = position;
@@ -73,6 +74,7 @@ public static class Player
 
         var cs = root.AddComponent<CharacterSimple>();
         cs.isGhost = ghost;
+        cs.isRivalRacer = rival;
         cs.props = Props();
         cs.rb = rb;
         cs.levelEnterRate = 3; cs.levelExitRate = 3; cs.transitionHeight = 3;
@@ -90,7 +92,8 @@ public static class Player
         cs.spinCol = spin.GetComponent<SphereCollider>();
         cs.spinCol.isTrigger = true; cs.spinCol.enabled = false;
 
-        if (ghost || npc != null) root.AddComponent<InputStreamer>();
+        if (rival) root.AddComponent<RaceRivalAgent>();
+        else if (ghost || npc != null) root.AddComponent<InputStreamer>();
         else root.AddComponent<CharacterInput>();
         root.AddComponent<PowerupUser>().revealGeoMat = new Material("RevealGeometry");
         if (!ghost && npc == null) root.AddComponent<CharacterTimerConnector>();
