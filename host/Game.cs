@@ -117,6 +117,9 @@ public static class Game
         return null;
     }
 
+    /// <summary>The character's bool states that the screen shows beside its playing clips.</summary>
+    static readonly string[] CharacterStates = { "Grounded", "Crouching", "WallGrounded", "Dashing", "Spinning", "Grappled", "Diving", "Talking", "Dead" };
+
     /// <summary>What the screen shows: scene, frame and time, visible texts and filled images, the selection, the players.</summary>
     public static string Screen()
     {
@@ -127,7 +130,14 @@ public static class Game
         var selected = EventSystem.current?.currentSelectedGameObject;
         sb.AppendLine("selected: " + (selected != null ? selected.name : "none"));
         foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.CompareTag("Player")))
+        {
             sb.AppendLine($"player {t.name} at {t.position}");
+            var animator = t.GetComponent<CharacterAnimation>()?.characterHolder?.GetComponentInChildren<Animator>();
+            if (animator == null) continue;
+            var clips = animator.GetCurrentAnimatorClipInfo(0).Select(c => c.clip.name);
+            var states = CharacterStates.Where(animator.GetBool);
+            sb.AppendLine("  animation: " + string.Join(" ", clips) + "; " + string.Join(" ", states));
+        }
         return sb.ToString();
     }
 

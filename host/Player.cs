@@ -88,7 +88,8 @@ public static class Player
         cs.dashCol.isTrigger = true; cs.dashCol.enabled = false;
         var spin = Child("SpinCollider", t, typeof(SphereCollider));
         spin.tag = LayerInfo.playerSpinTag;
-        spin.GetComponent<SphereCollider>().radius = 1.5f;
+        // Scaled by the props' spin radius (3) once the blade's upgrade is applied.
+        spin.GetComponent<SphereCollider>().radius = 0.5f;
         cs.spinCol = spin.GetComponent<SphereCollider>();
         cs.spinCol.isTrigger = true; cs.spinCol.enabled = false;
 
@@ -100,6 +101,7 @@ public static class Player
         var anim = Animation(root);
         var audio = Audio(root);
         var effects = Effects(root);
+        Looks.Dress(root, cs, anim, audio, effects, ghost);
         if (!ghost) root.AddComponent<FallReset>();
 
         cs.jumpEvent.AddPersistentListener(anim, "TriggerJump");

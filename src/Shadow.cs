@@ -23,6 +23,10 @@ public class Shadow : MonoBehaviour
 		RaycastHit hit = new RaycastHit();
 		if (Physics.Raycast(target.position, Vector3.down, out hit, Mathf.Infinity, groundMask, QueryTriggerInteraction.Ignore))
 		{
+			if (!rend.enabled)
+			{
+				rend.enabled = true;
+			}
 			tr.position = hit.point + Vector3.up * groundOffset;
 			// Faces the ground normal so the shadow lies flat on slopes.
 			tr.rotation = Quaternion.LookRotation(-hit.normal, Vector3.right);

@@ -287,6 +287,7 @@ namespace UnityEngine
             EventSystems.EventSystem.ProcessInput();
             Broadcast("Update");
             RunCoroutines("update");
+            Animator.Animate(Time.deltaTime);
             Broadcast("LateUpdate");
             RunCoroutines("end");
             foreach (var item in destroyQueue.ToArray())

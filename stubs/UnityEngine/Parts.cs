@@ -10,17 +10,96 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
+        readonly List<(RuntimeAnimatorController.State state, float time)> playing = new List<(RuntimeAnimatorController.State, float)>();
+        static readonly List<Animator> animating = new List<Animator>();
+        RuntimeAnimatorController controller;
         public float speed { get; set; } = 1;
+        public RuntimeAnimatorController runtimeAnimatorController { get => controller; set { controller = value; if (!animating.Contains(this)) animating.Add(this); } }
         public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0;
         public void SetFloat(string name, float value) => parameters[name] = value;
-        public void SetBool(string name, bool value) => parameters[name] = value;
+        public void SetBool(string name, bool value)
+        {
+            bool was = GetBool(name);
+            parameters[name] = value;
+            if (value && !was) Play(name);
+            if (!value) playing.RemoveAll(p => p.state.parameter == name && p.state.loop);
+        }
         public void SetInteger(string name, int value) => parameters[name] = value;
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
         public int GetInteger(string name) => parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
         /// <summary>A trigger stays set (GetBool reads it) until reset: there is no state machine to consume it.</summary>
-        public void SetTrigger(string name) => parameters[name] = true;
+        public void SetTrigger(string name) { parameters[name] = true; Play(name); }
         public void ResetTrigger(string name) => parameters[name] = false;
         public void SetLayerWeight(int layer, float weight) => layerWeights[layer] = weight;
+        /// <summary>The clips that play (the stand-in has one layer).</summary>
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => playing.Select(p => new AnimatorClipInfo { clip = p.state.clip, weight = 1 }).ToArray();
+
+        void Play(string parameter)
+        {
+            if (controller == null) return;
+            foreach (var state in controller.states.Where(st => st.parameter == parameter))
+            {
+                playing.RemoveAll(p => p.state == state);
+                playing.Add((state, 0));
+            }
+        }
+
+        /// <summary>Advances the clips that play, sending their animation events to the Animator's object.</summary>
+        internal static void Animate(float deltaTime)
+        {
+            animating.RemoveAll(a => a.destroyed);
+            foreach (var a in animating.ToArray())
+                if (a.enabled && a.gameObject.activeInHierarchy) a.Advance(deltaTime);
+        }
+
+        void Advance(float deltaTime)
+        {
+            for (int i = 0; i < playing.Count; i++)
+            {
+                var (state, time) = playing[i];
+                float length = Math.Max(1e-3f, state.clip.length);
+                float next = time + deltaTime * speed * (state.speedParameter != null ? GetFloat(state.speedParameter) : 1);
+                foreach (var e in state.clip.events)
+                    for (float t = e.time; t <= next; t += length)
+                    {
+                        if (t > time) foreach (var c in GetComponents<MonoBehaviour>()) if (c.enabledState) EngineHost.SendMessage(c, e.functionName);
+                        if (!state.loop) break;
+                    }
+                playing[i] = (state, state.loop ? next % length : next);
+            }
+            playing.RemoveAll(p => !p.state.loop && p.time >= p.state.clip.length);
+        }
+    }
+
+    public struct AnimatorClipInfo
+    {
+        public AnimationClip clip { get; set; }
+        public float weight { get; set; }
+    }
+
+    public class AnimationEvent
+    {
+        public float time { get; set; }
+        public string functionName { get; set; } = "";
+    }
+
+    public class AnimationClip : Object
+    {
+        /// <summary>Unity reads it from the clip's curves; the host gives it.</summary>
+        public float length { get; set; }
+        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+    }
+
+    /// <summary>The controller's states as the stand-in plays them (not Unity's state machine): a state plays its
+    /// clip when its parameter's trigger is set or its bool turns true; a looping one plays while the bool stays true,
+    /// at the rate of its speed parameter if it has one.</summary>
+    public class RuntimeAnimatorController : Object
+    {
+        public class State { public string parameter; public AnimationClip clip; public bool loop; public string speedParameter; }
+        internal readonly List<State> states = new List<State>();
+        /// <summary>Not Unity API: the host's controller asset.</summary>
+        public void AddState(string parameter, AnimationClip clip, bool loop = false, string speedParameter = null) =>
+            states.Add(new State { parameter = parameter, clip = clip, loop = loop, speedParameter = speedParameter });
     }
 
     /// <summary>A silent clip with a length.</summary>
@@ -148,6 +227,7 @@ namespace UnityEngine
         readonly Dictionary<int, float> weights = new Dictionary<int, float>();
         public Mesh sharedMesh { get; set; }
         public void SetBlendShapeWeight(int index, float value) => weights[index] = value;
+        public float GetBlendShapeWeight(int index) => weights.TryGetValue(index, out var w) ? w : 0;
     }
 
     public class Mesh : Object
@@ -311,7 +391,8 @@ namespace UnityEngine
     public static class ScreenCapture
     {
         static readonly byte[] blankPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
-        public static void CaptureScreenshot(string filename) => System.IO.File.WriteAllBytes(filename, blankPng);
+        // Either separator names a folder, as on the platform the editor runs on.
+        public static void CaptureScreenshot(string filename) => System.IO.File.WriteAllBytes(filename.Replace('\\', System.IO.Path.DirectorySeparatorChar), blankPng);
     }
 }
 
