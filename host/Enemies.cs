@@ -21,7 +21,6 @@ public static class Enemies
         foreach (var sm in arena) sm.useTrigger = true;
 
         var managerObject = new GameObject("EnemyManager");
-        managerObject.SetActive(false);
         var em = managerObject.AddComponent<EnemyManager>();
         Pool(managerObject, 2, Prefab<BallEnemy>("BallEnemy", false));
         Pool(managerObject, 3, Prefab<DiveEnemy>("DiveEnemy", false));
@@ -29,7 +28,6 @@ public static class Enemies
         Pool(managerObject, 3, Prefab<BallEnemy>("LavaBallEnemy", true));
         em.SpawnEvent.AddPersistentListener(state, "TrackSpawnMesh");
         foreach (var sm in arena) sm.SpawnEvent.AddPersistentListener(em, "Spawn");
-        managerObject.SetActive(true);
 
         var gate = LevelScene.Box("ArenaGate", new Vector3(18, 2, 16), new Vector3(8, 4, 1));
         var defeat = new GameObject("ArenaGateDefeat").AddComponent<EnemyDefeatGate>();

@@ -58,10 +58,9 @@ public static class HubScene
         var setup = new GameObject("ConversationSetup").AddComponent<TeleportSetup>();
         foreach (var (name, x, facing) in new[] { ("Player", -0.8f, Vector3.left), ("Guide", -2.5f, Vector3.right), ("Camera", 0f, Vector3.forward) })
         {
-            var marker = LevelScene.Box(name, new Vector3(x, 0.8f, 8), new Vector3(0.5f, 1.6f, 0.5f));
-            Object.DestroyImmediate(marker.GetComponent<BoxCollider>());
-            marker.transform.rotation = Quaternion.LookRotation(facing, Vector3.up);
-            marker.transform.SetParent(setup.transform, true);
+            var marker = Player.Child(name, setup.transform, typeof(MeshFilter), typeof(MeshRenderer));
+            marker.GetComponent<MeshFilter>().sharedMesh = Mesh.Box(new Vector3(0.5f, 1.6f, 0.5f));
+            marker.transform.SetPositionAndRotation(new Vector3(x, 0.8f, 8), Quaternion.LookRotation(facing, Vector3.up));
         }
 
         var gift = EngineHost.Asset(() =>

@@ -13,17 +13,6 @@ public static class LevelParts
         return go;
     }
 
-    /// <summary>Adds a component set up as the inspector holds it, before it wakes (its object is inactive meanwhile).</summary>
-    static T Add<T>(GameObject go, System.Action<T> setup) where T : Component
-    {
-        bool active = go.activeSelf;
-        go.SetActive(false);
-        var c = go.AddComponent<T>();
-        setup(c);
-        go.SetActive(active);
-        return c;
-    }
-
     /// <summary>A looping sound that plays from the scene's start (the source's "play on awake").</summary>
     static void Loop(AudioSource source)
     {
@@ -61,19 +50,15 @@ public static class LevelParts
         var spinner = Platform("Spinner", new Vector3(12, 1, -20), new Vector3(4, 0.5f, 0.5f)).AddComponent<SimpleRotate>();
         spinner.speed = 90;
         Platform("Tumbler", new Vector3(16, 2, -20), Vector3.one).AddComponent<RandomRotate>().rotSpeed = 60;
-        Add<LinearLerper>(Platform("Lerper", new Vector3(20, 1, -20), Vector3.one), lerper =>
-        {
-            lerper.positions.Add(new LinearLerper.Position(new Vector3(20, 1, -20), Quaternion.identity));
-            lerper.positions.Add(new LinearLerper.Position(new Vector3(20, 3, -24), Quaternion.AngleAxis(90, Vector3.up)));
-            lerper.moveDuration = 1; lerper.pauseDuration = 0.5f;
-        });
+        var lerper = Platform("Lerper", new Vector3(20, 1, -20), Vector3.one).AddComponent<LinearLerper>();
+        lerper.positions.Add(new LinearLerper.Position(new Vector3(20, 1, -20), Quaternion.identity));
+        lerper.positions.Add(new LinearLerper.Position(new Vector3(20, 3, -24), Quaternion.AngleAxis(90, Vector3.up)));
+        lerper.moveDuration = 1; lerper.pauseDuration = 0.5f;
         var block = Platform("RollingBlock", new Vector3(24, 0.5f, -20), Vector3.one, typeof(AudioSource));
         block.GetComponent<AudioSource>().clip = AudioClip.Silent("Roll", 1);
-        Add<RollingBlock>(block, rolling =>
-        {
-            rolling.rolls = new[] { new RollingBlock.Roll(Vector3.right, Vector3.up), new RollingBlock.Roll(Vector3.right, Vector3.up) };
-            rolling.rollDuration = 1; rolling.pauseDuration = 0.5f; rolling.addReverse = true;
-        });
+        var rolling = block.AddComponent<RollingBlock>();
+        rolling.rolls = new[] { new RollingBlock.Roll(Vector3.right, Vector3.up), new RollingBlock.Roll(Vector3.right, Vector3.up) };
+        rolling.rollDuration = 1; rolling.pauseDuration = 0.5f; rolling.addReverse = true;
         block.AddComponent<RollingBlockAudio>();
 
         // A titan walking on four legs.
@@ -93,7 +78,8 @@ public static class LevelParts
                 rootPoint = Vector3.up, stepForwardDir = new Vector3(0, 0, 0.5f), stepUpDir = new Vector3(0, 0.25f, 0), stepOffset = i * Mathf.PI / 2,
             };
         }
-        Add<Titan>(titan, t => { t.legs = legs; t.groundMask = LayerMask.GetMask("Default"); t.stepSpeed = 3; t.legForce = 6; t.legForceDampening = 1; });
+        var t = titan.AddComponent<Titan>();
+        t.legs = legs; t.groundMask = LayerMask.GetMask("Default"); t.stepSpeed = 3; t.legForce = 6; t.legForceDampening = 1;
 
         // Ambience.
         var waterfall = new GameObject("Waterfall", typeof(AudioSource), typeof(WaterfallAudioControl));

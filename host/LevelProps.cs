@@ -7,9 +7,7 @@ public static class LevelProps
     /// <summary>The east lane (z 0): treacle, partial collectibles, a barrel beside it (and a crate west of the start), then the powerup givers overhead.</summary>
     public static void Build(PlayerManager pm)
     {
-        var manager = new GameObject("Collectibles");
-        manager.SetActive(false);
-        var cm = manager.AddComponent<CollectibleManager>();
+        var cm = new GameObject("Collectibles").AddComponent<CollectibleManager>();
         cm.treacleHeight = 0.5f;
         cm.partialCollectMax = 2;
         cm.treaclePool = Pool("TreaclePool", cm.transform, 30, Collectible("Treacle", false));
@@ -24,7 +22,6 @@ public static class LevelProps
         pm.CheckpointEvent.AddPersistentListener(cm, "TrackCollected");
         pm.CheckpointEvent.AddPersistentListener(cm, "ClearTrackState");
         pm.RespawnEvent.AddPersistentListener(cm, "ResetCollectibles");
-        manager.SetActive(true);
 
         Breakable<BreakableObject>("Barrel", new Vector3(4, 0.5f, 1.6f));
         Breakable<BreakableCrate>("Crate", new Vector3(-2, 0.5f, -1.6f)).treacleCount = 3;

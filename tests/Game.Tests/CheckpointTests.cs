@@ -3,29 +3,14 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static TestData;
 
 [Collection("Engine")]
 public class CheckpointTests
 {
-    static CharacterSimple Player => System.Array.Find(Object.FindObjectsOfType<CharacterSimple>(), c => !c.isGhost);
-
-    static CharacterSimple Level()
-    {
-        TestData.FreshPlayer();
-        Game.Boot();
-        SceneManager.LoadScene("Level1");
-        Game.Frames(100);
-        return Player;
-    }
+    static CharacterSimple Level() => Scene("Level1");
 
     static void Hold(int frames, params KeyCode[] keys) => Game.Hold(keys, frames);
-
-    /// <summary>Runs frames until the condition holds, at most max of them.</summary>
-    static bool Until(System.Func<bool> condition, int max = 300)
-    {
-        for (int i = 0; i < max && !condition(); i++) Game.Frames(1);
-        return condition();
-    }
 
     static GameObject Light(string checkpoint) => Game.Find(checkpoint).GetComponentInChildren<CheckpointEffects>().lightCone;
 
@@ -76,11 +61,9 @@ public class CheckpointTests
     {
         var player = Level();
         var splash = Object.FindObjectOfType<LevelManager>().splashParticles;
-        EngineHost.held.Add(KeyCode.D);
-        Assert.True(Until(() => player.drowning));
+        Assert.True(HoldUntil(KeyCode.D, () => player.drowning));
         Assert.True(splash.isEmitting);
         Assert.True(Flat(splash.transform.position, new Vector3(27.5f, 0, 0)) < 2f);
-        EngineHost.held.Clear();
         Assert.True(Until(() => !player.dead));
         Assert.True(Flat(player.transform.position, Vector3.zero) < 0.1f);
     }

@@ -1,41 +1,24 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static TestData;
 
 [Collection("Engine")]
 public class EnemyTests
 {
     static CharacterSimple player;
 
-    static bool Until(System.Func<bool> condition, int max = 300)
-    {
-        for (int i = 0; i < max && !condition(); i++) Game.Frames(1);
-        return condition();
-    }
-
-    static void HoldUntil(KeyCode key, System.Func<bool> condition)
-    {
-        EngineHost.held.Add(key);
-        Assert.True(Until(condition));
-        EngineHost.held.Clear();
-    }
-
     static T[] Active<T>() where T : Object => Object.FindObjectsOfType<T>();
 
     /// <summary>Level1, the player run east to the arena's lane and north into the ball wave's area.</summary>
     static void IntoTheArena()
     {
-        TestData.FreshPlayer();
-        Game.Boot();
-        SceneManager.LoadScene("Level1");
-        Game.Frames(100);
-        player = System.Array.Find(Object.FindObjectsOfType<CharacterSimple>(), c => !c.isGhost);
-        HoldUntil(KeyCode.D, () => player.transform.position.x > 17.5f);
+        player = Scene("Level1");
+        Assert.True(HoldUntil(KeyCode.D, () => player.transform.position.x > 17.5f));
         Game.Frames(20);
         Assert.Empty(Active<Enemy>());
-        HoldUntil(KeyCode.W, () => Active<Enemy>().Length > 0);
+        Assert.True(HoldUntil(KeyCode.W, () => Active<Enemy>().Length > 0));
     }
 
     /// <summary>The ball wave spun down, then on through the open gate into the trigger, which raises the arena's wave.</summary>
@@ -44,7 +27,7 @@ public class EnemyTests
         var gate = Game.Find("ArenaGate");
         Assert.True(SpinUntil(() => Active<BallEnemy>().All(b => b.isDead), 60));
         Assert.True(Until(() => !gate.activeSelf, 400), "the gate opens once the wave is down");
-        HoldUntil(KeyCode.W, () => player.transform.position.z > 21);
+        Assert.True(HoldUntil(KeyCode.W, () => player.transform.position.z > 21));
         return Game.Find("LavaSpawn").GetComponent<SpawnMesh>();
     }
 
@@ -161,9 +144,9 @@ public class EnemyTests
         Game.Press(KeyCode.R);
         Assert.Equal(0, arena.waveCount);
         Object.FindObjectOfType<EnemyManager>().DeactivateAllEnemiesNowNoTriggerDisable();
-        HoldUntil(KeyCode.D, () => player.transform.position.x > 17.5f);
+        Assert.True(HoldUntil(KeyCode.D, () => player.transform.position.x > 17.5f));
         Game.Frames(20);
-        HoldUntil(KeyCode.W, () => player.transform.position.z > 21);
+        Assert.True(HoldUntil(KeyCode.W, () => player.transform.position.z > 21));
         Assert.True(Until(() => Active<Enemy>().Length == 4, 60), "the wave rises again");
     }
 }

@@ -1,27 +1,14 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static TestData;
 
 [Collection("Engine")]
 public class HubTests
 {
     static CharacterSimple player;
 
-    static bool Until(System.Func<bool> condition, int max = 300)
-    {
-        for (int i = 0; i < max && !condition(); i++) Game.Frames(1);
-        return condition();
-    }
-
-    static void Hub()
-    {
-        TestData.FreshPlayer();
-        Game.Boot();
-        SceneManager.LoadScene("Hub");
-        Game.Frames(100);
-        player = Object.FindObjectOfType<PlayerManager>().GetPlayer();
-    }
+    static void Hub() => player = Scene("Hub");
 
     /// <summary>Up the north lane beside the guide.</summary>
     static void ToTheGuide()

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static TestData;
 
 [Collection("Engine")]
 public class LevelTests
@@ -8,14 +9,7 @@ public class LevelTests
     static CharacterSimple Player => Object.FindObjectOfType<CharacterSimple>();
 
     /// <summary>Level1 loaded, the player risen in and free to move.</summary>
-    static CharacterSimple Level()
-    {
-        TestData.FreshPlayer();
-        Game.Boot();
-        SceneManager.LoadScene("Level1");
-        Game.Frames(100);
-        return Player;
-    }
+    static CharacterSimple Level() => Scene("Level1");
 
     static void Hold(int frames, params KeyCode[] keys) => Game.Hold(keys, frames);
 

@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static TestData;
 
 [Collection("Engine")]
 public class LooksTests
@@ -12,19 +12,9 @@ public class LooksTests
     static CharacterAnimation anim;
     static Animator Animator => anim.characterHolder.GetComponentInChildren<Animator>();
 
-    static bool Until(System.Func<bool> condition, int max = 300)
-    {
-        for (int i = 0; i < max && !condition(); i++) Game.Frames(1);
-        return condition();
-    }
-
     static void Level()
     {
-        TestData.FreshPlayer();
-        Game.Boot();
-        SceneManager.LoadScene("Level1");
-        Game.Frames(100);
-        player = Object.FindObjectOfType<PlayerManager>().GetPlayer();
+        player = Scene("Level1");
         anim = player.GetComponent<CharacterAnimation>();
     }
 
@@ -144,12 +134,8 @@ public class LooksTests
         var rend = shadow.GetComponent<MeshRenderer>();
         Assert.Equal(0.02f, shadow.transform.position.y, 2);
         Assert.True(Vector3.ProjectOnPlane(shadow.transform.position - player.transform.position, Vector3.up).magnitude < 0.1f);
-        EngineHost.held.Add(KeyCode.D);
-        Assert.True(Until(() => player.transform.position.x > 3));
-        EngineHost.held.Clear();
-        EngineHost.held.Add(KeyCode.S);
-        Assert.True(Until(() => player.transform.position.z < -31, 400), "off the south edge");
-        EngineHost.held.Clear();
+        Assert.True(HoldUntil(KeyCode.D, () => player.transform.position.x > 3));
+        Assert.True(HoldUntil(KeyCode.S, () => player.transform.position.z < -31, 400), "off the south edge");
         Game.Frames(5);
         Assert.False(rend.enabled, "no ground below");
         Assert.True(Until(() => player.dead, 300));

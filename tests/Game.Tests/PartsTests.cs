@@ -1,30 +1,15 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static TestData;
 
 [Collection("Engine")]
 public class PartsTests
 {
     static CharacterSimple player;
 
-    static void Level()
-    {
-        TestData.FreshPlayer();
-        Game.Boot();
-        SceneManager.LoadScene("Level1");
-        Game.Frames(100);
-        player = System.Array.Find(Object.FindObjectsOfType<CharacterSimple>(), c => !c.isGhost);
-    }
-
-    static void HoldUntil(KeyCode key, System.Func<bool> condition)
-    {
-        EngineHost.held.Add(key);
-        for (int i = 0; i < 300 && !condition(); i++) Game.Frames(1);
-        EngineHost.held.Clear();
-        Assert.True(condition());
-    }
+    static void Level() => player = Scene("Level1");
 
     static bool Near(Vector3 a, Vector3 b) => (a - b).magnitude < 0.01f;
 
@@ -68,9 +53,9 @@ public class PartsTests
 
         Level();
         var conveyor = Part("Conveyor");
-        HoldUntil(KeyCode.D, () => player.transform.position.x > 19.5f);
+        Assert.True(HoldUntil(KeyCode.D, () => player.transform.position.x > 19.5f));
         Game.Frames(20);
-        HoldUntil(KeyCode.S, () => player.transform.position.z < -7.5f);
+        Assert.True(HoldUntil(KeyCode.S, () => player.transform.position.z < -7.5f));
         Game.Frames(10);
         float z = player.transform.position.z;
         Game.Frames(30);

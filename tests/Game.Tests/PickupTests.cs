@@ -1,33 +1,15 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static TestData;
 
 [Collection("Engine")]
 public class PickupTests
 {
-    static CharacterSimple Level()
-    {
-        TestData.FreshPlayer();
-        Game.Boot();
-        SceneManager.LoadScene("Level1");
-        Game.Frames(100);
-        return System.Array.Find(Object.FindObjectsOfType<CharacterSimple>(), c => !c.isGhost);
-    }
-
-    static bool Until(System.Func<bool> condition, int max = 300)
-    {
-        for (int i = 0; i < max && !condition(); i++) Game.Frames(1);
-        return condition();
-    }
+    static CharacterSimple Level() => Scene("Level1");
 
     /// <summary>Runs east (D) until the player passes x.</summary>
-    static void RunEastTo(CharacterSimple player, float x)
-    {
-        EngineHost.held.Add(KeyCode.D);
-        Assert.True(Until(() => player.transform.position.x >= x));
-        EngineHost.held.Clear();
-    }
+    static void RunEastTo(CharacterSimple player, float x) => Assert.True(HoldUntil(KeyCode.D, () => player.transform.position.x >= x));
 
     static void Spin() { Game.Hold(new[] { KeyCode.K }, 2); Game.Frames(5); }
 
@@ -92,9 +74,7 @@ public class PickupTests
         crate = Game.Find("Crate").GetComponent<Collider>();
         Game.Hold(new[] { KeyCode.A }, 15);
         Spin();
-        EngineHost.held.Add(KeyCode.S);
-        Assert.True(Until(() => player.transform.position.z < -7));
-        EngineHost.held.Clear();
+        Assert.True(HoldUntil(KeyCode.S, () => player.transform.position.z < -7));
         Game.Press(KeyCode.R);
         Game.Frames(2);
         Assert.False(crate.enabled, "broken before the checkpoint, it stays broken");
@@ -146,9 +126,7 @@ public class PickupTests
     public void SpikesHurtAndKnockBackUntilThePlayerDiesAndRespawns()
     {
         var player = Level();
-        EngineHost.held.Add(KeyCode.W);
-        Assert.True(Until(() => player.normalizedHealth < 1));
-        EngineHost.held.Clear();
+        Assert.True(HoldUntil(KeyCode.W, () => player.normalizedHealth < 1));
         Assert.True(player.rb.velocity.y > 3, "knocked back up");
         Game.Frames(30);
         Assert.Contains("[Health 67 %]", Game.Screen());

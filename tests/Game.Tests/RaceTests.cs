@@ -1,19 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static TestData;
 
 [Collection("Engine")]
 public class RaceTests
 {
     static CharacterSimple player, rival;
-
-    static bool Until(System.Func<bool> condition, int max = 300)
-    {
-        for (int i = 0; i < max && !condition(); i++) Game.Frames(1);
-        return condition();
-    }
 
     static Animator Anim(CharacterSimple cs) => cs.GetComponent<CharacterAnimation>().characterHolder.GetComponentInChildren<Animator>();
 
@@ -22,11 +16,7 @@ public class RaceTests
     /// <summary>The Hub, the race flag's prompt reached and E pressed: the race starts behind the fade.</summary>
     static void StartRace()
     {
-        TestData.FreshPlayer();
-        Game.Boot();
-        SceneManager.LoadScene("Hub");
-        Game.Frames(100);
-        player = Object.FindObjectOfType<PlayerManager>().GetPlayer();
+        player = Scene("Hub");
         rival = Game.Find("Rival").GetComponent<CharacterSimple>();
         Game.Hold(new[] { KeyCode.S }, 20);
         Game.Frames(10);
@@ -38,9 +28,7 @@ public class RaceTests
 
     static void RunToTheFinish()
     {
-        EngineHost.held.Add(KeyCode.W);
-        Assert.True(Until(() => Game.Screen().Contains("Place!"), 600));
-        EngineHost.held.Clear();
+        Assert.True(HoldUntil(KeyCode.W, () => Game.Screen().Contains("Place!"), 600));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [CollectionDefinition("Engine", DisableParallelization = true)]
@@ -30,6 +31,32 @@ public static class TestData
         Game.Boot();
         Game.Frames(30);
         return dir;
+    }
+
+    /// <summary>A fresh player with the named scene loaded at once and its player risen in: the player.</summary>
+    public static CharacterSimple Scene(string name)
+    {
+        FreshPlayer();
+        Game.Boot();
+        SceneManager.LoadScene(name);
+        Game.Frames(100);
+        return UnityEngine.Object.FindObjectOfType<PlayerManager>().GetPlayer();
+    }
+
+    /// <summary>Runs frames until the condition holds, at most max of them.</summary>
+    public static bool Until(Func<bool> condition, int max = 300)
+    {
+        for (int i = 0; i < max && !condition(); i++) Game.Frames(1);
+        return condition();
+    }
+
+    /// <summary>Holds the key until the condition holds (at most max frames), then lets it go.</summary>
+    public static bool HoldUntil(KeyCode key, Func<bool> condition, int max = 300)
+    {
+        EngineHost.held.Add(key);
+        bool reached = Until(condition, max);
+        EngineHost.held.Clear();
+        return reached;
     }
 
     public static string Read(string dir, string file) => File.ReadAllText(Path.Combine(dir, file + ".razorlocks"));
