@@ -62,6 +62,8 @@ public static class Enemies
 
     static AudioSource Sound(string name, Transform parent, float length) => Player.Sound(name, parent, length);
 
+    const float lavaSpawnDuration = 0.5f, lavaLifeDuration = 3;
+
     /// <summary>An enemy's prefab: body, space trigger, breakable parts in its visual holder, effects and audio wired to its events.</summary>
     static GameObject Prefab<T>(string name, bool lava) where T : Enemy => EngineHost.Asset(() =>
     {
@@ -89,7 +91,8 @@ public static class Enemies
         if (lava)
         {
             root.AddComponent<ObjectPool>();
-            root.GetComponent<ObjectPool>().size = 4;
+            // A puddle every spawn duration lives its life duration: the pool holds all that can be alive at once.
+            root.GetComponent<ObjectPool>().size = (int)(lavaLifeDuration / lavaSpawnDuration) + 1;
             root.GetComponent<ObjectPool>().prefab = LavaPrefab();
         }
         var e = root.AddComponent<T>();
@@ -134,7 +137,7 @@ public static class Enemies
                 e.accel = 8; e.maxMoveSpeed = 6;
                 break;
         }
-        if (lava) root.AddComponent<EnemyLava>().spawnDuration = 0.5f;
+        if (lava) root.AddComponent<EnemyLava>().spawnDuration = lavaSpawnDuration;
 
         var fx = root.AddComponent<EnemyEffects>();
         fx.spawnParticles.particles = Player.Particles("SpawnParticles", t);
@@ -162,7 +165,7 @@ public static class Enemies
         box.isTrigger = true;
         var look = Child("Look", go.transform, typeof(MeshFilter), typeof(MeshRenderer));
         look.GetComponent<MeshFilter>().sharedMesh = UnityEngine.Mesh.Box(new Vector3(1.5f, 1.5f, 0.05f));
-        go.AddComponent<LavaInstance>().lifeDuration = 3;
+        go.AddComponent<LavaInstance>().lifeDuration = lavaLifeDuration;
         return go;
     }
 }

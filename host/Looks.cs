@@ -126,30 +126,28 @@ public static class Looks
 
         var bladeObject = Child("Blade", hairControl.blade, typeof(MeshFilter), typeof(MeshRenderer));
         var bladeSoft = Child("BladeSoft", hairControl.blade, typeof(MeshFilter), typeof(MeshRenderer));
-        var spinMats = new[] { new Material("SpinHead"), new Material("SpinTorso"), new Material("SpinLegs") };
         var wearer = root.AddComponent<OutfitWearer>();
         wearer.startOutfit = Outfit();
         wearer.isGhost = ghost;
         wearer.head = anim.head;
         wearer.bodyMesh = body; wearer.faceMesh = face; wearer.damageMesh = damage;
         wearer.headGearMesh = headGear.GetComponent<MeshFilter>(); wearer.headGearRend = headGear.GetComponent<MeshRenderer>();
-        wearer.spinHeadMat = spinMats[0]; wearer.spinTorsoMat = spinMats[1]; wearer.spinLegsMat = spinMats[2];
         wearer.ghostMat = new Material("Ghost");
         var equipper = root.AddComponent<BladeEquipper>();
         equipper.blade = StartBlade();
         equipper.isGhost = ghost;
         equipper.bladeRend = bladeObject.GetComponent<MeshRenderer>();
         equipper.bladeSoftRend = bladeSoft.GetComponent<MeshRenderer>();
-        equipper.spinHairMat = new Material("SpinHair"); equipper.spinBladeMat = new Material("SpinBlade");
-        equipper.spinParticleMat = new Material("SpinParticle"); equipper.spinParticleMat2 = new Material("SpinParticle2");
-        equipper.spinParticleMat3 = new Material("SpinParticle3"); equipper.spinParticleHeadMat = new Material("SpinParticleHead");
         equipper.ghostMat = wearer.ghostMat;
 
-        // The spin blur: its renderers take the outfit's spin materials; the character scales it by its spin radius.
-        var blur = Child("SpinBlur", fx.spinHolder, typeof(MeshFilter), typeof(MeshRenderer));
-        fx.spinBlurRenderers = new Renderer[] { blur.GetComponent<MeshRenderer>() };
-        fx.spinBlurMats = new[] { spinMats[1] };
-        cs.spinBlurs = new[] { blur.transform };
+        // The spin blur: a renderer and material a slot, in CharacterEffects' order (head, torso, legs, blade, hair); it
+        // hands its copies of the materials to the wearer and the equipper. The character scales each by its spin radius.
+        var slots = new[] { "Head", "Torso", "Legs", "Blade", "Hair" };
+        var blurs = slots.Select(slot => Child("SpinBlur" + slot, fx.spinHolder, typeof(MeshFilter), typeof(MeshRenderer))).ToArray();
+        foreach (var blur in blurs) blur.GetComponent<MeshFilter>().sharedMesh = Box("SpinBlur", Vector3.one);
+        fx.spinBlurRenderers = blurs.Select(blur => (Renderer)blur.GetComponent<MeshRenderer>()).ToArray();
+        fx.spinBlurMats = slots.Select(slot => new Material("Spin" + slot)).ToArray();
+        cs.spinBlurs = blurs.Select(blur => blur.transform).ToArray();
         fx.skinRends = new[] { body, face };
         fx.meshRends = new[] { headGear.GetComponent<MeshRenderer>(), equipper.bladeRend };
 

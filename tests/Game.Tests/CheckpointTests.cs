@@ -125,6 +125,7 @@ public class LevelEndTests
     public void ARecordRunSavesItsGhostWhichTheNextRunReplaysGrapplesIncluded()
     {
         string dir = TestData.Start();
+        var exceptions = LoggedExceptions();
         Play(false);
         Game.Hold(new[] { KeyCode.S }, 40);
         Game.Hold(new[] { KeyCode.S, KeyCode.Q }, 2);
@@ -149,5 +150,6 @@ public class LevelEndTests
         Game.Frames(120);
         Assert.Equal(1, grapples);
         Assert.True(aim.z < -0.9f, "the ghost grapples where the player aimed");
+        Assert.Empty(exceptions);
     }
 }

@@ -120,12 +120,16 @@ public class EnemyTests
     public void ALavaBallLeavesPuddlesThatHurtAndAreClearedWithTheEnemies()
     {
         IntoTheArena();
+        var exceptions = LoggedExceptions();
         IntoTheTrigger();
-        Assert.True(Until(() => Active<LavaInstance>().Any(l => l.GetComponent<Collider>().enabled), 300));
-        var puddle = Active<LavaInstance>().First(l => l.GetComponent<Collider>().enabled);
-        Assert.Equal(LayerInfo.damageTag, puddle.tag);
+        bool manyPuddles = Until(() => Active<LavaInstance>().Length > 8, 400);
+        Assert.Empty(exceptions);
+        Assert.True(manyPuddles, "more puddles are alive at once than two pools of four hold");
         foreach (var e in Active<Enemy>()) e.gameObject.SetActive(false);
         Assert.True(Until(() => !player.invincible));
+        var puddle = Active<LavaInstance>().OrderByDescending(l => l.transform.GetChild(0).localScale.x).First();
+        Assert.True(puddle.GetComponent<Collider>().enabled, "a grown puddle is solid");
+        Assert.Equal(LayerInfo.damageTag, puddle.tag);
         float health = player.normalizedHealth;
         player.rb.position = puddle.transform.position + Vector3.up * 0.5f;
         Game.Frames(3);

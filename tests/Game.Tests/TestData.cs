@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -16,6 +17,7 @@ public static class TestData
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", dir);
         EngineHost.Reset();
+        Debug.output = Console.WriteLine;
         // A new process starts with the game's statics as declared.
         LoadTransition.transitioning = false;
         Loader.loading = false;
@@ -41,6 +43,14 @@ public static class TestData
         SceneManager.LoadScene(name);
         Game.Frames(100);
         return UnityEngine.Object.FindObjectOfType<PlayerManager>().GetPlayer();
+    }
+
+    /// <summary>The exceptions the game logs (Debug.LogException) from now until the next fresh player.</summary>
+    public static List<string> LoggedExceptions()
+    {
+        var logged = new List<string>();
+        Debug.output = line => { if (line.StartsWith("Exception:")) logged.Add(line); Console.WriteLine(line); };
+        return logged;
     }
 
     /// <summary>Runs frames until the condition holds, at most max of them.</summary>
