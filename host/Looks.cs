@@ -144,7 +144,8 @@ public static class Looks
         // hands its copies of the materials to the wearer and the equipper. The character scales each by its spin radius.
         var slots = new[] { "Head", "Torso", "Legs", "Blade", "Hair" };
         var blurs = slots.Select(slot => Child("SpinBlur" + slot, fx.spinHolder, typeof(MeshFilter), typeof(MeshRenderer))).ToArray();
-        foreach (var blur in blurs) blur.GetComponent<MeshFilter>().sharedMesh = Box("SpinBlur", Vector3.one);
+        var blurMesh = Box("SpinBlur", Vector3.one);
+        foreach (var blur in blurs) blur.GetComponent<MeshFilter>().sharedMesh = blurMesh;
         fx.spinBlurRenderers = blurs.Select(blur => (Renderer)blur.GetComponent<MeshRenderer>()).ToArray();
         fx.spinBlurMats = slots.Select(slot => new Material("Spin" + slot)).ToArray();
         cs.spinBlurs = blurs.Select(blur => blur.transform).ToArray();

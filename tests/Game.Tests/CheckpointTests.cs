@@ -79,12 +79,6 @@ public class CheckpointTests
 [Collection("Engine")]
 public class LevelEndTests
 {
-    static void Open(string button, int frames = 30)
-    {
-        Assert.True(Game.Click(button), button);
-        Game.Frames(frames);
-    }
-
     /// <summary>Level1 played from level select, the player risen in.</summary>
     static void Play(bool ghost)
     {

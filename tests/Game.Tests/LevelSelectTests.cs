@@ -2,16 +2,11 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static TestData;
 
 [Collection("Engine")]
 public class LevelSelectTests
 {
-    static void Open(string button, int frames = 30)
-    {
-        Assert.True(Game.Click(button), button);
-        Game.Frames(frames);
-    }
-
     [Fact]
     public void SelectedLevelShowsItsRecordAndPlayGoesThroughTheTransitionAndBack()
     {

@@ -3,15 +3,11 @@ using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.UI;
 using Xunit;
+using static TestData;
 
 [Collection("Engine")]
 public class SettingsTests
 {
-    static void Open(params string[] buttons)
-    {
-        foreach (var b in buttons) { Assert.True(Game.Click(b), b); Game.Frames(30); }
-    }
-
     static void Leave()
     {
         Game.Press(KeyCode.Escape);

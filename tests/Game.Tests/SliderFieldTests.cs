@@ -1,23 +1,17 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static TestData;
 
 [Collection("Engine")]
 public class SliderFieldTests
 {
-    static void Open(params string[] buttons)
-    {
-        foreach (var b in buttons) { Assert.True(Game.Click(b), b); Game.Frames(30); }
-    }
-
     [Fact]
     public void ASliderShowsItsValueInItsFieldAndATypedNumberSetsTheSliderAndTheSetting()
     {
         string dir = TestData.Start();
-        var log = new List<string>();
-        Debug.output = log.Add;
+        var log = LoggedExceptions();
         Open("Settings", "Controls");
         var slider = Game.Find("MouseSensitivity").GetComponent<Slider>();
         var field = Game.Find("MouseSensitivityField").GetComponent<InputField>();
@@ -39,7 +33,6 @@ public class SliderFieldTests
         Game.Press(KeyCode.Escape);
         Game.Frames(30);
         Assert.Contains("\"cameraMouseSensitivity\": 50", TestData.Read(dir, "Controls"));
-        Debug.output = System.Console.WriteLine;
     }
 
     [Fact]

@@ -53,6 +53,19 @@ public static class TestData
         return logged;
     }
 
+    /// <summary>Clicks the named UI object, then runs the frames.</summary>
+    public static void Open(string button, int frames = 30)
+    {
+        Assert.True(Game.Click(button), button);
+        Game.Frames(frames);
+    }
+
+    /// <summary>Clicks each named UI object in turn, 30 frames after each.</summary>
+    public static void Open(params string[] buttons)
+    {
+        foreach (var b in buttons) Open(b);
+    }
+
     /// <summary>Runs frames until the condition holds, at most max of them.</summary>
     public static bool Until(Func<bool> condition, int max = 300)
     {
