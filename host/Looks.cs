@@ -103,6 +103,8 @@ public static class Looks
             return new HairSegment { transform = segment, rotationDirRate = 10, rotationRate = 1, angularVelSmoothing = 10, velocityFactor = 0.1f, downLookAmount = 0.5f, backLookAmount = 1 };
         }).ToArray();
         hairControl.hairSegmentsAlt = new HairSegment[0];
+        // In a spin the segments curve along it; the twist factor keeps i * factor below 1 for the three segments.
+        hairControl.spinCurveMax = 0.5f; hairControl.spinCurveTwistDistFactor = 0.3f;
         foreach (var name in new[] { "HairBack", "Ponytail" })
         {
             var lockObject = Child(name, anim.head);

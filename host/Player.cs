@@ -199,6 +199,11 @@ public static class Player
         fx.damageMesh = Child("DamageMesh", t);
         fx.damageMesh.SetActive(false);
         fx.damageMat = new Material("Damage");
+        // Each blur's cutoff falls from 1 (hidden) to its own value while its move lasts: a 0.6 s spin, a 0.3 s dash, the
+        // 1.5 s rise-in.
+        fx.spinBlurCutoff = 0.3f; fx.spinBlurRateStart = 8; fx.spinBlurRateEnd = 4;
+        fx.dashBlurCutoff = 0.3f; fx.dashBlurRateStart = 10; fx.dashBlurRateEnd = 5;
+        fx.spawnBlurCutoff = 0.3f; fx.spawnBlurRateStart = 2; fx.spawnBlurRateEnd = 2;
         fx.dashMat = new Material("DashBlur");
         fx.diveMat = new Material("Dive");
         fx.spawnMat = new Material("Spawn");

@@ -74,13 +74,19 @@ public class LooksTests
         Hold(2, KeyCode.K);
         Game.Frames(3);
         Assert.True(audio.spinSnd.snd.isPlaying && fx.spinParticles.particles.isEmitting);
+        Assert.True(fx.spinBlurMats[0].GetFloat("_Cutoff") < 1, "the spin blur shows");
         Game.Frames(60);
         Assert.False(audio.spinSnd.snd.isPlaying);
+        Assert.Equal(1, fx.spinBlurMats[0].GetFloat("_Cutoff"));
         Hold(20, KeyCode.W);
         Hold(2, KeyCode.W, KeyCode.LeftShift);
         Game.Frames(2);
         Assert.True(audio.dashSnd.snd.isPlaying && fx.dashParticles.particles.isEmitting);
+        Assert.True(fx.dashMat.GetFloat("_Cutoff") < 1, "the dash blur shows");
         Hold(30, KeyCode.W);
+        Assert.False(float.IsNaN(fx.dashBlurHolder.localScale.y), "the dash blur's length");
+        Assert.All(player.GetComponent<HairControl>().hairSegments, segment =>
+            Assert.False(float.IsNaN(segment.transform.rotation.x + segment.transform.rotation.y + segment.transform.rotation.z + segment.transform.rotation.w), segment.transform.name));
         Hold(10, KeyCode.W, KeyCode.LeftControl);
         Assert.True(audio.skidSnd.snd.isPlaying, "a crouch slide at speed skids");
 
