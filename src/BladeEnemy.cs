@@ -160,9 +160,9 @@ public class BladeEnemy : Enemy {
                 visualHolder.rotation = Quaternion.Lerp(visualHolder.rotation, targetRot, rotateRate * Time.fixedDeltaTime);
             }
             if (ball != null) {
-                // The angle passed is speed divided by the circumference. With radius 1 and speed
-                // 6.28, that is 1 degree per tick.
-                ball.Rotate(rollAxis, ((speed) / (ballRadius * Mathf.PI * 2)), Space.World);
+                // Turns per second are speed divided by the circumference; the angle passed is that
+                // in degrees per tick. With radius 1 and speed 6.28, that is 7.2 degrees per 0.02 s.
+                ball.Rotate(rollAxis, ((speed) / (ballRadius * Mathf.PI * 2)) * 360f * Time.fixedDeltaTime, Space.World);
             }
             if (blades != null) {
                 blades.Rotate(Vector3.up, bladeSpinRate * Time.fixedDeltaTime, Space.Self);

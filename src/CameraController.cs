@@ -60,6 +60,8 @@ public class CameraController : MonoBehaviour
     public void TransitionTo(CameraMover mover, float rate, bool instant)
     {
         if (mover == curMover) return;
+        // A mover dropped from a blend still running resumes its own updates.
+        if (prevMover != null && t >= 0) prevMover.transitioning = false;
         prevMover = curMover;
         curMover = mover;
         if (prevMover != null) prevMover.transitioning = true;

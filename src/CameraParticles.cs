@@ -18,6 +18,7 @@ public class CameraParticles : MonoBehaviour
     {
         tr = transform;
         parent = tr.parent;
+        if (parent != null) prevPos = parent.position;
     }
 
     // Update is called once per frame

@@ -262,11 +262,11 @@ public class CameraSimple : CameraMover
         // lifted through it.
         if (Physics.Raycast(posPoint + lookDir * 0.1f, heightDir, out heightHit, heightDist, colMask, QueryTriggerInteraction.Ignore))
         {
-            heightDist = heightHit.distance;
+            // Subtracting colRadius keeps the camera sphere below a hit ceiling.
+            heightDist = heightHit.distance - colRadius;
         }
 
-        // Subtracting colRadius keeps the camera sphere below a hit ceiling.
-        Vector3 offsetPoint = posPoint + heightDir * (heightDist - colRadius);
+        Vector3 offsetPoint = posPoint + heightDir * heightDist;
 
         if (!targetDead) position = offsetPoint;
     }
@@ -333,7 +333,7 @@ public class CameraSimple : CameraMover
     private IEnumerator InstantResetDelay(bool useTargetForward)
     {
         yield return new WaitForFixedUpdate();
-        Vector3 forward = ((useTargetForward && targetControl != null) ? targetControl.rb.rotation : targetControl.respawnRotation) * Vector3.forward;
+        Vector3 forward = (targetControl == null ? target.rotation : useTargetForward ? targetControl.rb.rotation : targetControl.respawnRotation) * Vector3.forward;
         flatLook = Mathf.Atan2(forward.x, forward.z);
         upLook = upLookStart;
         smoothFollowPoint = target.position;

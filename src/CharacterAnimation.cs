@@ -397,7 +397,7 @@ public class CharacterAnimation : MonoBehaviour
 
         // chosenIdleInterval is -1 until an idle has ended, so the first idle can start as soon as
         // idleTime is positive.
-        if(!idling && idleTime > chosenIdleInterval)
+        if(!idling && idleTime > 0f && idleTime > chosenIdleInterval)
         {
             // The upper bound is exclusive for int Range, so indices run 0..idleClipCount-1.
             StartIdle(UnityEngine.Random.Range(0, idleClipCount));

@@ -321,11 +321,11 @@ public class CharacterEffects : MonoBehaviour {
 		dashScrollOffsetX = Mathf.Repeat(dashScrollOffsetX + dashScrollRate * Time.deltaTime, 1);
 		// Y scrolls at 0.8 of X's rate so the pattern does not repeat along a diagonal.
 		dashScrollOffsetY = Mathf.Repeat(dashScrollOffsetY + dashScrollRate * 0.8f * Time.deltaTime, 1);
-		// Updated only while the effect is visible; at 1 the material is left as it was.
+		// The scroll is updated only while the effect is visible; the cutoff follows it up to 1.
 		if(dashMat != null && dashEffect.value < 1) {
 			dashMat.SetTextureOffset("_MainTex", new Vector2(dashScrollOffsetX, -dashScrollOffsetY));
-			dashMat.SetFloat("_Cutoff", dashEffect.value);
 		}
+		if(dashMat != null) dashMat.SetFloat("_Cutoff", dashEffect.value);
 
 		dashParticles.Update();
 
@@ -334,15 +334,17 @@ public class CharacterEffects : MonoBehaviour {
 		if(spawnMat != null && spawnMat2 != null && spawnEffect.value < 1) {
 			spawnMat.SetTextureOffset("_MainTex", new Vector2(spawnScrollOffsetX, -spawnScrollOffsetY));
 			spawnMat2.SetTextureOffset("_MainTex", new Vector2(spawnScrollOffsetX, -spawnScrollOffsetY));
+		}
+		if(spawnMat != null && spawnMat2 != null) {
 			spawnMat.SetFloat("_Cutoff", spawnEffect.value);
 			spawnMat2.SetFloat("_Cutoff", spawnEffect.value);
 		}
 
 		if(dashBlurHolder != null && dashEffect.ConditionTrue()) {
 			Vector3 firstForward = characterControl.rb.velocity.sqrMagnitude > 0.01f ? characterControl.rb.velocity.normalized : tr.forward;
-			// Up is used as the second axis only when moving horizontally; otherwise forward, so
-			// LookRotation is never given parallel axes on a vertical dash.
-			Vector3 secondForward = characterControl.flatVel.sqrMagnitude > 0.01f ? Vector3.up : tr.forward;
+			// Up is used as the second axis when moving horizontally or when the first axis is the
+			// facing; otherwise forward, so LookRotation is never given parallel axes.
+			Vector3 secondForward = characterControl.flatVel.sqrMagnitude > 0.01f || characterControl.rb.velocity.sqrMagnitude <= 0.01f ? Vector3.up : tr.forward;
 			Quaternion frw = Quaternion.LookRotation(firstForward, secondForward);
 			// Swaps the look axes so the holder's up follows the motion direction, smoothed at a
 			// rate of 20 per second.

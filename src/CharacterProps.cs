@@ -337,6 +337,7 @@ public class CharacterProps : ScriptableObject
         wallJumpStartForce = other.wallJumpStartForce;
         wallJumpForce = other.wallJumpForce;
         wallJumpDuration = other.wallJumpDuration;
+        ledgeGrabForce = other.ledgeGrabForce;
         waterFloatForce = other.waterFloatForce;
         dashForce = other.dashForce;
         dashSpeed = other.dashSpeed;

@@ -18,15 +18,15 @@ public class CharacterSimple : MonoBehaviour, ImpactReceiver
                 upgrades.Add(bladeEquipper.blade.props);
         }
 
-        if (upgrades.Count == 0)
-            return;
-
         // Copy the props asset before applying any upgrade, so the shared asset (and every other
-        // character that uses it) is never changed in place. With no upgrades the original asset
-        // stays in use.
+        // character that uses it) is never changed in place, not even by SetHiddenCollisionEnabled
+        // on a character without upgrades.
         CharacterProps modifiedProps = ScriptableObject.CreateInstance<CharacterProps>();
         modifiedProps.CopyProps(props);
         props = modifiedProps;
+
+        if (upgrades.Count == 0)
+            return;
 
         for (int i = 0; i < upgrades.Count; ++i)
             props.ApplyUpgrade(upgrades[i]);
@@ -67,14 +67,12 @@ public class CharacterSimple : MonoBehaviour, ImpactReceiver
         // replaces it.
         respawnRotation = rb.rotation;
 
-        // ResetHealth reads props.maxHealth, so props must already be assigned in the inspector.
-        // The null fallback further down comes too late for this call.
-        ResetHealth();
-
         damageFreeze = TimeManager.CreateLimiter(0);
 
         if (props == null)
             props = ScriptableObject.CreateInstance<CharacterProps>();
+        // ResetHealth reads props.maxHealth, so it comes after the null fallback.
+        ResetHealth();
         if (upgrades == null)
             upgrades = new List<CharacterUpgrade>();
 
@@ -1824,8 +1822,8 @@ public class CharacterSimple : MonoBehaviour, ImpactReceiver
     {
         if (enabled)
         {
-            // This writes to the props instance. After ApplyUpgrades that is this character's
-            // copy; without upgrades it is the shared asset.
+            // This writes to the props instance, which after ApplyUpgrades is this character's
+            // copy.
             props.groundCheckMask = props.groundCheckMask | (1 << LayerInfo.HiddenLayer);
             props.wallCheckMask = props.wallCheckMask | (1 << LayerInfo.HiddenLayer);
             props.grappleCheckMask = props.grappleCheckMask | (1 << LayerInfo.HiddenLayer);

@@ -114,12 +114,14 @@ public class ControlsMenu : Menu {
                 UpdateControls();
             }
 
-            // Listeners are added on every activation end without removing earlier ones, so each
-            // return from a submenu adds another listener per button.
+            // Listeners are added on every activation end, after the earlier ones are removed, so
+            // each button keeps one listener however often a submenu returns.
             if (pollMenu != null && pollMenu2D != null)
             {
                 for (int i = 0; i < inputs.Length; i++)
                 {
+                    inputs[i].primaryButton.onClick.RemoveAllListeners();
+                    inputs[i].secondaryButton.onClick.RemoveAllListeners();
                     if (!inputs[i].is2D)
                     {
                         // Copy into a loop-local so each lambda captures its own name rather than

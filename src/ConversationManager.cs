@@ -124,6 +124,7 @@ public class ConversationManager : Mode
         {
             // The conversation starts only after the blur-in ends, so the first line does not type
             // behind the transition.
+            blurPause.ActivationEndEvent.RemoveAllListeners();
             blurPause.ActivationEndEvent.AddListener(() => StartConversation(startConvo));
             blurPause.Activate();
         }
@@ -142,6 +143,7 @@ public class ConversationManager : Mode
         if (blurPause != null)
         {
             // Enemies resume only after the blur-out has finished.
+            blurPause.DeactivationEndEvent.RemoveAllListeners();
             blurPause.DeactivationEndEvent.AddListener(() =>
             {
                 if (em != null)

@@ -67,7 +67,7 @@ public class DiveEnemy : Enemy {
                 parts[i].Initialize(this);
                 parts[i].mass = rb.mass / parts.Length;
             }
-            spawnEvent.Invoke(hit.point);
+            spawnEvent.Invoke(hit.collider != null ? hit.point : tr.position);
         }
         base.SpawnStart();
     }

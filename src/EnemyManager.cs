@@ -81,9 +81,8 @@ public class EnemyManager : MonoBehaviour
                             if (mesh.containsPlayer && !mesh.didContainPlayer)
                             {
                                 bool isWave = false;
-                                // Here a negative maxWaves allows no waves, unlike Spawn, where it
-                                // means unlimited.
-                                if (mesh.EnemiesDefeated() && mesh.waveCount < mesh.maxWaves)
+                                // A negative maxWaves means no wave limit, as in Spawn.
+                                if (mesh.EnemiesDefeated() && (mesh.waveCount < mesh.maxWaves || mesh.maxWaves < 0))
                                 {
                                     currentSpawnTypes.Clear();
                                     mesh.spawnedEnemies.Clear();
@@ -102,14 +101,19 @@ public class EnemyManager : MonoBehaviour
                                             int chosenSpawn = Random.Range(0, validSpawns.Count);
                                             // Assumes at least one pool type matches the mesh; an
                                             // empty list makes this index out of range.
-                                            enemyPools[(int)currentSpawnTypes[Random.Range(0, currentSpawnTypes.Count)]].Spawn(validSpawns[chosenSpawn], mesh);
+                                            var newEnemy = enemyPools[(int)currentSpawnTypes[Random.Range(0, currentSpawnTypes.Count)]].Spawn(validSpawns[chosenSpawn], mesh).GetComponent<Enemy>();
+                                            // Tracked as SpawnRoutine tracks its enemies, so they are
+                                            // switched off with the others.
+                                            if (!enemies.Contains(newEnemy))
+                                            {
+                                                enemies.Add(newEnemy);
+                                            }
                                             validSpawns.RemoveAt(chosenSpawn);
                                             if (!isWave)
                                             {
-                                                // On this path waveCount rises once per wave, while
-                                                // SpawnRoutine adds one per enemy, and enemies
-                                                // spawned here are not added to the list.
+                                                // waveCount rises once per wave, as in Spawn.
                                                 mesh.waveCount++;
+                                                SpawnEvent.Invoke(mesh);
                                             }
                                             isWave = true;
                                         } else {
@@ -184,6 +188,7 @@ public class EnemyManager : MonoBehaviour
                     currentSpawnTypes.Add(poolTypes[j]);
                 }
             }
+            sm.waveCount++;
             StartCoroutine(SpawnRoutine(sm));
         }
     }
@@ -191,19 +196,20 @@ public class EnemyManager : MonoBehaviour
     IEnumerator SpawnRoutine(SpawnMesh sm)
     {
         List<Vector3> validSpawns = sm.spawnPoints.ToList();
+        // A copy, so a later Spawn refilling currentSpawnTypes leaves this wave's types alone.
+        List<Enemy.EnemyType> spawnTypes = currentSpawnTypes.ToList();
         for (int j = 0; j < sm.maxActiveEnemies; j++)
         {
             if (validSpawns.Count > 0)
             {
                 int chosenSpawn = Random.Range(0, validSpawns.Count);
-                var newEnemy = enemyPools[(int)currentSpawnTypes[Random.Range(0, currentSpawnTypes.Count)]].Spawn(validSpawns[chosenSpawn], sm).GetComponent<Enemy>();
+                var newEnemy = enemyPools[(int)spawnTypes[Random.Range(0, spawnTypes.Count)]].Spawn(validSpawns[chosenSpawn], sm).GetComponent<Enemy>();
                 // Pools reuse instances, so the list is kept free of duplicates.
                 if (!enemies.Contains(newEnemy))
                 {
                     enemies.Add(newEnemy);
                 }
                 validSpawns.RemoveAt(chosenSpawn);
-                sm.waveCount++;
                 SpawnEvent.Invoke(sm);
             } else {
                 j = sm.maxActiveEnemies;

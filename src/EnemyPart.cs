@@ -80,7 +80,7 @@ public class EnemyPart : MonoBehaviour {
 		startRot = Random.rotationUniform;
 		tr.localRotation = startRot;
 		damageDisplaceDir = Random.rotationUniform * Vector3.forward * damageDisplacement;
-		damageRot = Quaternion.AngleAxis(damageRotationAmount, Random.rotationUniform * Vector3.forward);
+		damageRot = baseRot * Quaternion.AngleAxis(damageRotationAmount, Random.rotationUniform * Vector3.forward);
 	}
 
 	Vector3 startPos;

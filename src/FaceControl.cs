@@ -174,9 +174,9 @@ public class FaceControl : MonoBehaviour {
 	}
 
     public void SideLook(float look){
-        // Replaces the offset each call instead of adding to it; y is set to eyePos.y, so the
-        // vertical offset doubles the current eye height.
-        eyePosAdd.Set(2f * look, eyePos.y);
+        // Replaces the offset each call instead of adding to it; y stays 0, so a side look moves
+        // the eyes sideways only.
+        eyePosAdd.Set(2f * look, 0f);
     }
 
 }

@@ -33,14 +33,11 @@ public class GhostPlayer : MonoBehaviour {
                 }
             }
 
-            // With no path to load, ghostTime is infinite, so any finish time counts as beating
-            // it.
-            if (!string.IsNullOrEmpty(ghostLoadPath))
+            // With no path to load, or a ghost that fails to load, ghostTime is infinite, so any
+            // finish time counts as beating it, and no stream is kept to play.
+            if (string.IsNullOrEmpty(ghostLoadPath) || !LoadGhost(out ghostStream))
             {
-                LoadGhost(out ghostStream);
-            }
-            else
-            {
+                ghostStream = null;
                 ghostTime = Mathf.Infinity;
                 useRivalPrefab = false;
             }
@@ -53,8 +50,7 @@ public class GhostPlayer : MonoBehaviour {
 
     public void PlayGhost()
     {
-        // If loading failed, ghostStream is still an empty instance rather than null, so it passes
-        // this check.
+        // If loading failed, ghostStream is null, so nothing plays.
         if (ghost != null && ghostStream != null)
         {
             // ghostTime is only set when the ghost actually plays.

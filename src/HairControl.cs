@@ -32,7 +32,7 @@ public class HairControl : MonoBehaviour
 	private float spinCurve = 0f;
 	public float spinCurveMax = 0f;
 	public float spinCurveTwist = 1f;
-	public float spinCurveTwistDistFactor = 1f;
+	public float spinCurveTwistDistFactor = 0f;
 	public float spinEffectPower = 1f;
 	public float spinHeight = 0f;
 

@@ -704,11 +704,14 @@ public class InputAction2D
 
     public InputAction2DSerialized Serialize()
     {
-        // Only the primary key axes are saved. keyInput2 keys are not written, while both special
-        // selections are.
+        // Both key axes and both special selections are saved.
         return new InputAction2DSerialized(name, keyInput.xAxis.positive.input, keyInput.xAxis.negative.input,
                                            keyInput.yAxis.positive.input, keyInput.yAxis.negative.input,
-                                           inputSelection, inputSelection2);
+                                           inputSelection, inputSelection2)
+        {
+            xPosKey2 = keyInput2.xAxis.positive.input, xNegKey2 = keyInput2.xAxis.negative.input,
+            yPosKey2 = keyInput2.yAxis.positive.input, yNegKey2 = keyInput2.yAxis.negative.input
+        };
     }
 
     public void Deserialize(InputAction2DSerialized serialized)
@@ -718,6 +721,10 @@ public class InputAction2D
         keyInput.xAxis.negative.input = serialized.xNegKey;
         keyInput.yAxis.positive.input = serialized.yPosKey;
         keyInput.yAxis.negative.input = serialized.yNegKey;
+        keyInput2.xAxis.positive.input = serialized.xPosKey2;
+        keyInput2.xAxis.negative.input = serialized.xNegKey2;
+        keyInput2.yAxis.positive.input = serialized.yPosKey2;
+        keyInput2.yAxis.negative.input = serialized.yNegKey2;
         inputSelection = serialized.inputSelection;
         inputSelection2 = serialized.inputSelection2;
     }
@@ -731,6 +738,10 @@ public class InputAction2DSerialized
     public KeyCode xNegKey;
     public KeyCode yPosKey;
     public KeyCode yNegKey;
+    public KeyCode xPosKey2;
+    public KeyCode xNegKey2;
+    public KeyCode yPosKey2;
+    public KeyCode yNegKey2;
     public InputManager.Input2D inputSelection;
     public InputManager.Input2D inputSelection2;
 

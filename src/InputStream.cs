@@ -201,8 +201,8 @@ public class InputStream : ScriptableObject
 				{
 					for (int i = 1; i < sg.positions.Length - 1; i++)
 					{
-						// This is a change in position per frame, not per second.
-						sg.velocities[i] = sg.positions[i + 1] - sg.positions[i];
+						// The change in position per physics step, divided by the step to give per second.
+						sg.velocities[i] = (Vector3)(sg.positions[i + 1] - sg.positions[i]) / Time.fixedDeltaTime;
 					}
 					// The last frame copies the velocity of the frame before it.
 					sg.velocities[sg.velocities.Length - 1] = sg.velocities[sg.velocities.Length - 2];

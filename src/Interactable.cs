@@ -45,7 +45,7 @@ public class Interactable : MonoBehaviour
         // radius of the player's rigidbody.
         if (!LevelStateManager.paused && !SteamOverlay.OverlayActive &&
             mm != null && mm.currentMode is MainGameplay &&
-            pm != null && Vector3.Distance(pm.GetPlayer().rb.position, tr.position) <= radius)
+            pm != null && pm.GetPlayer() != null && Vector3.Distance(pm.GetPlayer().rb.position, tr.position) <= radius)
         {
             if (!interactCanvas.activeSelf)
             {

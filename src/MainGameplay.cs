@@ -64,8 +64,8 @@ public class MainGameplay : Mode
 
 	private IEnumerator ActivationDelay()
 	{
-		// Interactables switch back on after half a second, but Deactivate switches them off at
-		// once.
+		// Interactables switch back on after half a second, unless Deactivate stops this first
+		// and switches them off at once.
 		yield return new WaitForSeconds(0.5f);
 
 		foreach (Interactable interactable in interactables)
@@ -78,6 +78,8 @@ public class MainGameplay : Mode
 	public override void Deactivate()
 	{
 		base.Deactivate();
+		// A pending ActivationDelay would switch the interactables back on; Activate starts it again.
+		StopAllCoroutines();
 
 		foreach (Interactable interactable in interactables)
 		{

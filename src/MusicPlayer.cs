@@ -34,6 +34,8 @@ public class MusicPlayer : MonoBehaviour
         sources[0].clip = currentSong.intro;
         sources[1].clip = currentSong.main;
         sources[0].PlayScheduled(nextEventTime);
+        // The first repeat goes to source 0, after the intro, while source 1 plays main.
+        flip = 0;
         // nextEventTime always holds the DSP time at which the next main loop must start.
         nextEventTime += currentSong.GetIntroTime();
         sources[1].PlayScheduled(nextEventTime);

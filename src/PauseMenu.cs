@@ -75,12 +75,30 @@ public class PauseMenu : Menu
 
 	public void PushMenuRestart(Menu menu)
 	{
-		RestartLevel();
+		if (menuManager != null)
+		{
+			if (menu is ConfirmationMenu)
+			{
+				restarting = true;
+				menuManager.SetMenuActivationData(new MenuData("Are you sure you want to restart the level?"));
+			}
+		}
+
+		PushMenu(menu);
 	}
 
 	public void PushMenuQuit(Menu menu)
 	{
-		QuitLevel();
+		if (menuManager != null)
+		{
+			if (menu is ConfirmationMenu)
+			{
+				quitting = true;
+				menuManager.SetMenuActivationData(new MenuData("Are you sure you want to quit the level?"));
+			}
+		}
+
+		PushMenu(menu);
 	}
 
 	private void RestartLevel()

@@ -41,8 +41,7 @@ public class RaceParticipant : MonoBehaviour
 	{
 		/// <summary>
 		/// Sorts leaders first: finished racers, then higher checkpoint index, then closer to the
-		/// next point. Null gives 0 and equal distances never tie, so the order can be
-		/// inconsistent.
+		/// next point. Null and equal distances give 0.
 		/// </summary>
 		int IComparer<RaceParticipant>.Compare(RaceParticipant x, RaceParticipant y)
 		{
@@ -66,7 +65,7 @@ public class RaceParticipant : MonoBehaviour
 			}
 			else
 			{
-				return (x.SqrDistToNextPoint() < y.SqrDistToNextPoint()) ? -1 : 1;
+				return x.SqrDistToNextPoint().CompareTo(y.SqrDistToNextPoint());
 			}
 		}
 	}

@@ -91,6 +91,12 @@ public class RaceRivalAgent : CharacterInput
 	{
 		StopAllCoroutines();
 		curPoint = targetPoint = null;
+		// A skip cut short gives the body back to physics, as the skip's own end does.
+		if (skippingPoint)
+		{
+			rb.isKinematic = false;
+			rb.collisionDetectionMode = CollisionDetectionMode.Continuous;
+		}
 		skippingPoint = false;
 		wayPointTime = 0f;
 		this.ResetInput();
@@ -119,8 +125,9 @@ public class RaceRivalAgent : CharacterInput
 	/// </summary>
 	private IEnumerator DoJump(float duration)
 	{
-		yield return null;
+		// Set before the first yield, so Update starts no second jump while this one waits.
 		jumping = true;
+		yield return null;
 		jumpPressed = true;
 		jumpHold = true;
 		yield return null;

@@ -41,8 +41,10 @@ public class SliderInputField : MonoBehaviour
 		if (slider == null || input == null)
 			return;
 
-		// int.Parse throws FormatException on empty or non-integer text such as 2.5.
-		slider.value = int.Parse(val);
+		// Text that is no number leaves the slider as it was; a decimal such as 2.5 is rounded.
+		float parsed;
+		if (float.TryParse(val, out parsed))
+			slider.value = Mathf.RoundToInt(parsed);
 		input.text = slider.value.ToString();
 	}
 
@@ -52,7 +54,9 @@ public class SliderInputField : MonoBehaviour
 		if (slider == null || input == null)
 			return;
 
-		slider.value = float.Parse(val);
+		float parsed;
+		if (float.TryParse(val, out parsed))
+			slider.value = parsed;
 		input.text = slider.value.ToString();
 	}
 }

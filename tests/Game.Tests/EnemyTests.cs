@@ -144,13 +144,14 @@ public class EnemyTests
         IntoTheArena();
         var arena = IntoTheTrigger();
         Assert.True(Until(() => Active<Enemy>().Length == 4, 60));
-        Assert.Equal(2, arena.waveCount);
+        Assert.Equal(1, arena.waveCount);
         Game.Press(KeyCode.R);
         Assert.Equal(0, arena.waveCount);
+        Assert.Equal(0, Game.Find("BallSpawn").GetComponent<SpawnMesh>().waveCount);
         Object.FindObjectOfType<EnemyManager>().DeactivateAllEnemiesNowNoTriggerDisable();
         Assert.True(HoldUntil(KeyCode.D, () => player.transform.position.x > 17.5f));
         Game.Frames(20);
         Assert.True(HoldUntil(KeyCode.W, () => player.transform.position.z > 21));
-        Assert.True(Until(() => Active<Enemy>().Length == 4, 60), "the wave rises again");
+        Assert.True(Until(() => Active<Enemy>().Length == 6, 60), "both waves rise again");
     }
 }

@@ -31,7 +31,8 @@ public class LevelSelectTests
 
         Game.Press(KeyCode.Escape);
         Game.Frames(30);
-        Open("QuitLevel", 300);
+        Open("QuitLevel");
+        Open("Yes", 300);
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.IsType<LevelSelectMenu>(Object.FindObjectOfType<MenuManager>().GetActiveMenu());
     }

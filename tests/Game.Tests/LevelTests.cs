@@ -207,15 +207,21 @@ public class LevelTests
 
         Game.Press(KeyCode.Escape);
         Game.Frames(30);
-        Game.Click("Restart");
-        Game.Frames(300);
+        Open("Restart");
+        Assert.Contains("Are you sure you want to restart the level?", Game.Screen());
+        Assert.False(LoadTransition.transitioning, "restart waits for the answer");
+        Open("No");
+        Assert.IsType<PauseMenu>(Object.FindObjectOfType<MenuManager>().GetActiveMenu());
+        Open("Restart");
+        Open("Yes", 300);
         Assert.Equal("Level1", SceneManager.GetActiveScene().name);
         Assert.True(Player.transform.position.z < 0.5f, "restarted at the start point");
 
         Game.Press(KeyCode.Escape);
         Game.Frames(30);
-        Game.Click("QuitLevel");
-        Game.Frames(300);
+        Open("QuitLevel");
+        Assert.Contains("Are you sure you want to quit the level?", Game.Screen());
+        Open("Yes", 300);
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
     }
 }

@@ -74,7 +74,7 @@ public class RaceTests
         var shown = new System.Func<string[]>(() => Object.FindObjectsOfType<RaceCheckpoint>().Where(c => c.GetComponent<MeshRenderer>().enabled).Select(c => c.name).ToArray());
         Assert.Equal(new[] { "RaceCheckpoint1" }, shown());
         Go();
-        Assert.Contains("  2nd", Game.Screen());
+        Assert.True(Until(() => Game.Screen().Contains("  2nd"), 10), "the rival leads off");
         EngineHost.held.Add(KeyCode.W);
         Assert.True(Until(() => player.transform.position.z > -9.5f));
         Game.Frames(2);

@@ -101,7 +101,7 @@ public class SettingsTests
     [Fact]
     public void TwoDimensionalActionTakesADeviceOrFourKeys()
     {
-        TestData.Start();
+        string dir = TestData.Start();
         Open("Settings", "Controls", "Camera Move Secondary", "Left Stick");
         Assert.Equal("LeftStick", Label("Camera Move Secondary"));
 
@@ -114,6 +114,18 @@ public class SettingsTests
         }
         Game.Frames(30);
         Assert.Equal("L, J, I, K", Label("Move Primary"));
+
+        Open("Move Secondary", "Keys");
+        foreach (var key in new[] { KeyCode.H, KeyCode.F, KeyCode.T, KeyCode.G })
+        {
+            Game.Press(key);
+            Game.Frames(5);
+        }
+        Game.Frames(30);
+        Leave();
+        Restart(dir);
+        Open("Settings", "Controls");
+        Assert.Equal("H, F, T, G", Label("Move Secondary"));
     }
 
     [Fact]

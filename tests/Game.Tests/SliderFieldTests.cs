@@ -22,11 +22,15 @@ public class SliderFieldTests
         Assert.True(Game.Set("MouseSensitivityField", "35"));
         Assert.Equal(35, slider.value);
         Assert.Equal(35, InputManager.cameraMouseSensitivity);
+        Assert.True(Game.Set("MouseSensitivityField", ""));
+        Assert.Equal("35", field.text);
+        Assert.True(Game.Set("MouseSensitivityField", "20.6"));
+        Assert.Equal(21, slider.value);
         Assert.True(Game.Set("MouseSensitivityField", "80"));
         Assert.Equal("50", field.text);
         Assert.True(Game.Set("MouseSensitivityField", "abc"));
-        Assert.Equal(50, slider.value);
-        Assert.Contains(log, l => l.Contains("FormatException"));
+        Assert.Equal("50", field.text);
+        Assert.Empty(log);
 
         Assert.True(Game.Set("DeadZoneField", "0.25"));
         Assert.Equal(0.25f, InputManager.inputDeadZone);
