@@ -29,6 +29,7 @@ public class SliderFieldTests
         Assert.True(Game.Set("MouseSensitivityField", "80"));
         Assert.Equal("50", field.text);
         Assert.True(Game.Set("MouseSensitivityField", "abc"));
+        Assert.Equal(50, slider.value);
         Assert.Equal("50", field.text);
         Assert.Empty(log);
 
