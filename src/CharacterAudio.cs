@@ -125,9 +125,9 @@ public class CharacterAudio : MonoBehaviour {
 		if(characterControl.wallGrounded && !characterControl.grounded) {
 			// Wall-slide volume follows vertical speed: 5 units/s down gives 0.5, and 10 or more
 			// gives full volume.
-			float skidTemp = Mathf.Clamp01(Mathf.Abs(characterControl.rb.velocity.y * 0.1f));
-			skidVol = skidTemp;
-			skidSnd.maxVolume = skidTemp;
+			float wallSlideVolume = Mathf.Clamp01(Mathf.Abs(characterControl.rb.velocity.y * 0.1f));
+			skidVol = wallSlideVolume;
+			skidSnd.maxVolume = wallSlideVolume;
 		} else {
 			// Outside a wall slide the volume decays only after skidTime has run out; both stop at
 			// zero.

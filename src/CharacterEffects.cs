@@ -244,12 +244,12 @@ public class CharacterEffects : MonoBehaviour {
 			}
 			// Gives damagePulses sine rises over the invincibility time; each restarts at 0 when
 			// the phase wraps at pi/2, so the flash goes from clear to opaque and snaps back.
-			float w2 = Mathf.Sin(Mathf.Repeat(characterControl.normalizedInvincibleTime * Mathf.PI * 0.5f * damagePulses, Mathf.PI / 2));
-			damageColor = new Color(damageColor.r, damageColor.g, damageColor.b, w2);
+			float pulseAlpha = Mathf.Sin(Mathf.Repeat(characterControl.normalizedInvincibleTime * Mathf.PI * 0.5f * damagePulses, Mathf.PI / 2));
+			damageColor = new Color(damageColor.r, damageColor.g, damageColor.b, pulseAlpha);
 			damageMat.SetColor("_Color", damageColor);
 			// Expansion also shrinks with the remaining invincibility, so later pulses are
 			// smaller.
-			damageMat.SetFloat("_Expand", maxDamageExpand * w2 * characterControl.normalizedInvincibleTime);
+			damageMat.SetFloat("_Expand", maxDamageExpand * pulseAlpha * characterControl.normalizedInvincibleTime);
 			if(damageParticles != null) {
 				if(!damageParticles.isEmitting) {
 					damageParticles.Play();
@@ -275,8 +275,7 @@ public class CharacterEffects : MonoBehaviour {
 				spawnedAngel.transform.Translate(Vector3.up * angelFlySpeed * Time.deltaTime);
 				angelFlySpeed = Mathf.Min(angelFlySpeed + angelFlyAccel * Time.deltaTime, angelFlySpeedMax);
 				angelAlpha = Mathf.Clamp01(angelAlpha + Time.deltaTime);
-				Color temp = new Color(angelColor.r, angelColor.g, angelColor.b, angelAlpha);
-				angelMat.SetColor("_Color", temp);
+				angelMat.SetColor("_Color", new Color(angelColor.r, angelColor.g, angelColor.b, angelAlpha));
 				// Rim power eases from 10 toward angelRimPower as the spirit fades in over one
 				// second.
 				angelMat.SetFloat("_RimPower", Mathf.Lerp(10, angelRimPower, angelAlpha));
@@ -391,15 +390,15 @@ public class CharacterEffects : MonoBehaviour {
 			angelAnimator.SetLayerWeight(3, 1);
 
 			OutfitWearer outfitter = GetComponent<OutfitWearer>();
-			OutfitWearer animeOutfitter = spawnedAngel.GetComponent<OutfitWearer>();
-			if(outfitter != null && animeOutfitter != null) {
+			OutfitWearer angelOutfitter = spawnedAngel.GetComponent<OutfitWearer>();
+			if(outfitter != null && angelOutfitter != null) {
 				// Copies the live outfit and blade so the spirit matches the character.
-				animeOutfitter.ApplyOutfit(outfitter.currentOutfit);
+				angelOutfitter.ApplyOutfit(outfitter.currentOutfit);
 			}
 			BladeEquipper bladeController = GetComponent<BladeEquipper>();
-			BladeEquipper animeBladeController = spawnedAngel.GetComponent<BladeEquipper>();
-			if(bladeController != null && animeBladeController != null) {
-				animeBladeController.EquipBlade(bladeController.blade);
+			BladeEquipper angelBladeController = spawnedAngel.GetComponent<BladeEquipper>();
+			if(bladeController != null && angelBladeController != null) {
+				angelBladeController.EquipBlade(bladeController.blade);
 			}
 		}
 	}

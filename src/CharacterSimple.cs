@@ -982,10 +982,10 @@ public class CharacterSimple : MonoBehaviour, ImpactReceiver
         {
             float closestDist = Mathf.Infinity;
 
-            float raygleFull = 0;
+            float rayAngle = 0;
             for (int i = 0; i < props.groundCheckRays; i++)
             {
-                Vector3 circleDir = new Vector3(Mathf.Cos(raygleFull), 0, Mathf.Sin(raygleFull));
+                Vector3 circleDir = new Vector3(Mathf.Cos(rayAngle), 0, Mathf.Sin(rayAngle));
                 // The ground rays form a ring of groundCheckRadius, rotated with the facing, and
                 // start from the position one step ahead.
                 Ray circleRay = new Ray(rb.position + Vector3.up * props.groundCheckHeightStart + moveRot * circleDir * props.groundCheckRadius + trueVelocity, Vector3.down * props.groundCheckDistance);
@@ -1003,7 +1003,7 @@ public class CharacterSimple : MonoBehaviour, ImpactReceiver
                 Debug.DrawRay(circleRay.GetPoint(0), Vector3.down * props.groundCheckDistance, Color.magenta);
 
                 // This advances the angle evenly. 4 rays sit at 0°, 90°, 180° and 270°.
-                raygleFull += 360 * Mathf.Deg2Rad / props.groundCheckRays;
+                rayAngle += 360 * Mathf.Deg2Rad / props.groundCheckRays;
             }
 
             RaycastHit centerHit = new RaycastHit();

@@ -12,17 +12,17 @@ public class ClothingParenter : MonoBehaviour
     private void Awake() {
         // Includes inactive children; the clothing's own bones are in this list too, hence the
         // self check below.
-        Transform[] t = GetComponentsInChildren<Transform>(true);
+        Transform[] bones = GetComponentsInChildren<Transform>(true);
         for(int i = 0 ; i < clothes.Length ; i++){
-            Transform[] t2 = clothes[i].GetComponentsInChildren<Transform>(true);
-            for( int j = 0 ; j < t2.Length ; j++){
-                for( int k = 0 ; k < t.Length ; k++){
+            Transform[] clothBones = clothes[i].GetComponentsInChildren<Transform>(true);
+            for( int j = 0 ; j < clothBones.Length ; j++){
+                for( int k = 0 ; k < bones.Length ; k++){
                     // Matches by name only, so the bone names in clothing and skeleton must agree.
-                    if(t2[j] != t[k] && t2[j].name.Equals(t[k].name)){
-                        t2[j].parent = t[k];
-                        t2[j].localPosition = Vector3.zero;
-                        t2[j].localRotation = Quaternion.identity;
-                        t2[j].localScale = Vector3.one;
+                    if(clothBones[j] != bones[k] && clothBones[j].name.Equals(bones[k].name)){
+                        clothBones[j].parent = bones[k];
+                        clothBones[j].localPosition = Vector3.zero;
+                        clothBones[j].localRotation = Quaternion.identity;
+                        clothBones[j].localScale = Vector3.one;
                     }
                 }
             }

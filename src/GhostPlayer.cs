@@ -22,14 +22,14 @@ public class GhostPlayer : MonoBehaviour {
         spawnGhost = GlobalSettings.ghostsOn;
         if(spawnGhost)
         {
-            Vector3 sp = Vector3.zero;
-            Vector3 rot = Vector3.forward;
+            Vector3 spawnPos = Vector3.zero;
+            Vector3 spawnForward = Vector3.forward;
 
             PlayerManager pm = FindObjectOfType<PlayerManager>();
             if(pm != null){
                 if(pm.startPoint != null){
-                    sp = pm.startPoint.transform.position;
-                    rot = pm.startPoint.transform.forward;
+                    spawnPos = pm.startPoint.transform.position;
+                    spawnForward = pm.startPoint.transform.forward;
                 }
             }
 
@@ -43,7 +43,7 @@ public class GhostPlayer : MonoBehaviour {
             }
             // useRivalPrefab must be set by LoadGhost before this line, so the load has to come
             // first.
-            ghost = Instantiate(useRivalPrefab ? ghostRivalPrefab : ghostPrefab, sp, Quaternion.LookRotation(rot,Vector3.up) );
+            ghost = Instantiate(useRivalPrefab ? ghostRivalPrefab : ghostPrefab, spawnPos, Quaternion.LookRotation(spawnForward,Vector3.up) );
             ghost.GetComponent<CharacterSimple>().Deactivate();
         }
     }

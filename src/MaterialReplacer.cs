@@ -12,16 +12,16 @@ public class MaterialReplacer : MonoBehaviour
 
     public void ReplaceMaterials()
     {
-        Transform[] mrs = root.GetComponentsInChildren<Transform>();
+        Transform[] children = root.GetComponentsInChildren<Transform>();
 
-        for (int i = 0; i < mrs.Length; i++)
+        for (int i = 0; i < children.Length; i++)
         {
             for (int j = 0; j < replacements.Length; j++)
             {
                 // Case-insensitive match; when several entries match, the last one wins.
-                if (mrs[i].name.ToLower().Contains(replacements[j].objectName.ToLower()))
+                if (children[i].name.ToLower().Contains(replacements[j].objectName.ToLower()))
                 {
-                    MeshRenderer mr = mrs[i].GetComponent<MeshRenderer>();
+                    MeshRenderer mr = children[i].GetComponent<MeshRenderer>();
                     if (mr != null)
                     {
                         mr.sharedMaterial = replacements[j].material;
