@@ -63,7 +63,7 @@ public class CharacterInput : MonoBehaviour
     {
         // The 2D move input becomes (x, 0, y): stick y maps to world z before the camera rotation
         // is applied.
-        Vector3 move = (Vector3)(moveAction == null ? InputSimple.GetMoveInput() : moveAction.GetInput()); // xz input where move vector = (x, 0, z)
+        Vector3 move = moveAction == null ? InputSimple.GetMoveInput() : moveAction.GetInput(); // xz input where move vector = (x, 0, z)
         move = InputManager.CameraTransformInput(new Vector3(move.x, 0, move.y)); // transform to camera view
 
         return move.Flatten();
@@ -71,8 +71,7 @@ public class CharacterInput : MonoBehaviour
 
     public virtual bool GetJumpButton()
     {
-        bool ret = jumpAction == null ? InputSimple.GetJumpButton() : jumpAction.GetInput().boolValue;
-        return ret;
+        return jumpAction == null ? InputSimple.GetJumpButton() : jumpAction.GetInput().boolValue;
     }
 
     public virtual bool GetJumpButtonDown()
@@ -147,8 +146,7 @@ public class CharacterInput : MonoBehaviour
 
     public virtual bool GetCrouchButton()
     {
-        bool ret = crouchAction == null ? InputSimple.GetCrouchButton() : crouchAction.GetInput().boolValue;
-        return ret;
+        return crouchAction == null ? InputSimple.GetCrouchButton() : crouchAction.GetInput().boolValue;
     }
 
     public virtual bool GetCrouchButtonDown()
@@ -191,7 +189,7 @@ public class CharacterInput : MonoBehaviour
             stream.rotations.Add(rb.rotation * Vector3.forward);
             stream.velocities.Add(rb.velocity);
 
-            Vector3 move = (Vector3)(moveAction == null ? InputSimple.GetMoveInput() : moveAction.GetInput());
+            Vector3 move = moveAction == null ? InputSimple.GetMoveInput() : moveAction.GetInput();
             // Recorded movement is already camera-rotated. Replay then needs no camera and is not
             // flattened again.
             move = InputManager.CameraTransformInput(new Vector3(move.x, 0, move.y));

@@ -258,7 +258,7 @@ public class InputStream : ScriptableObject
 				}
 				else
 				{
-					float lerpVal = (float)count * 1f / ((float)compressionMax * 1f);
+					float lerpVal = (float)count / compressionMax;
 					list.Add(Vector3.Lerp(compressedVector3s[i], compressedVector3s[Mathf.Min(i + 1, compressedVector3s.Length - 1)], lerpVal));
 				}
 				count++;
@@ -347,7 +347,7 @@ public class InputStream : ScriptableObject
 				}
 				else
 				{
-					float lerpVal = (float)count * 1f / ((float)compressionMax * 1f);
+					float lerpVal = (float)count / compressionMax;
 					list.Add(Mathf.Lerp(compressedFloats[i], compressedFloats[Mathf.Min(i + 1, compressedFloats.Length - 1)], lerpVal));
 				}
 				count++;

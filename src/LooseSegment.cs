@@ -84,12 +84,11 @@ public class LooseSegment
 		}
 
 		Vector3 appliedVelAverage = (Vector3.Lerp(velocity.normalized, accel.normalized, 0.5f) * velocity.magnitude) - collideAvoidVel;
-		Vector3 upFoward = -character.forward;
-		Vector3 upUp = Vector3.up;
+		Vector3 upForward = -character.forward;
 		Vector3 velOnGround = new Vector3(appliedVelAverage.x, 0f, appliedVelAverage.z);
 		// The lerp factor is horizontal speed squared, clamped to 1, so up is world up at 1 unit/s
 		// or more and -forward when still.
-		Vector3 blendedUp = Vector3.Lerp(upFoward, upUp, velOnGround.sqrMagnitude);
+		Vector3 blendedUp = Vector3.Lerp(upForward, Vector3.up, velOnGround.sqrMagnitude);
 		Vector3 up = blendedUp.normalized;
 
 		Vector3 lookDir = Vector3.Lerp((-character.forward * backLookAmount) + (character.right * sideLookAmount), Vector3.down, downLookAmount);
