@@ -1068,14 +1068,14 @@ public class CharacterSimple : MonoBehaviour, ImpactReceiver
             for (int i = 0; i < props.wallCheckSections - (crouching ? 1 : 0); i++)
             {
                 // Sections are spread evenly over the range ±wallCheckHeight/2.
-                float wallCheckHeightCurrent = props.wallCheckHeight * -0.5f + props.wallCheckHeight * (i * 1f / ((props.wallCheckSections - 1) * 1f));
+                float wallCheckHeightCurrent = props.wallCheckHeight * -0.5f + props.wallCheckHeight * (i * 1f / (props.wallCheckSections - 1));
 
                 for (int j = 0; j < props.wallCheckRays; j++)
                 {
 
                     // wallCheckRange is a fraction of a full turn. The rays spread over ±range/2
                     // around forward.
-                    float wallAngle = 2 * Mathf.PI * (props.wallCheckRange * -0.5f + props.wallCheckRange * (j * 1f / ((props.wallCheckRays - 1) * 1f)));
+                    float wallAngle = 2 * Mathf.PI * (props.wallCheckRange * -0.5f + props.wallCheckRange * (j * 1f / (props.wallCheckRays - 1)));
 
                     Ray wallRay = new Ray(rb.position + Vector3.up * (wallCheckHeightCurrent + props.wallCheckHeightStart) + (rb.velocity + groundVel * (grounded ? 0 : 1)) * Time.fixedDeltaTime, tr.TransformDirection(new Vector3(Mathf.Sin(wallAngle), 0, Mathf.Cos(wallAngle))) * props.wallCheckDistance);
 
