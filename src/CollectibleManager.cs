@@ -106,7 +106,7 @@ public class CollectibleManager : MonoBehaviour
     {
         // Combo value scales the count from 1 up to maxComboCollectAmount; with a max of 10 and
         // combo 0.5, 5.5 rounds to 6.
-        int cnt = Mathf.RoundToInt(Mathf.Lerp(1f, (float)maxComboCollectAmount, player.comboValue));
+        int cnt = Mathf.RoundToInt(Mathf.Lerp(1f, maxComboCollectAmount, player.comboValue));
         for (int i = 0; i < cnt; i++)
         {
             comboCollectibles.Add(pos);
@@ -115,7 +115,7 @@ public class CollectibleManager : MonoBehaviour
 
     public void SpawnTreacleAndCollectCombo(Vector3 pos, int count)
     {
-        int cnt = count + Mathf.RoundToInt(Mathf.Lerp(1f, (float)maxComboCollectAmount, player.comboValue));
+        int cnt = count + Mathf.RoundToInt(Mathf.Lerp(1f, maxComboCollectAmount, player.comboValue));
         for (int i = 0; i < cnt; i++)
         {
             comboCollectibles.Add(pos);

@@ -346,8 +346,7 @@ public class Enemy : PoolObject, IPlayerHittable {
 		// Enemies push apart only while not being knocked back, so the push does not dampen a
 		// knockback.
 		if (other.CompareTag(LayerInfo.enemySpaceTag) && knockbackForce == 0) {
-			float factor = 1;
-			rb.AddForce((rb.position - other.transform.position).normalized * spaceForce * factor, ForceMode.VelocityChange);
+			rb.AddForce((rb.position - other.transform.position).normalized * spaceForce, ForceMode.VelocityChange);
 		}
 	}
 

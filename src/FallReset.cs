@@ -47,17 +47,17 @@ public class FallReset : MonoBehaviour
                     }
                 }
             }
-            else if (cs == null)
+            else
             {
                 // An object that isn't a character goes back to its pose from Awake, and any
                 // rigidbody motion is cleared so it doesn't keep falling.
                 tr.position = startPos;
                 tr.rotation = startRot;
-                Rigidbody r = GetComponent<Rigidbody>();
-                if (r != null)
+                Rigidbody rb = GetComponent<Rigidbody>();
+                if (rb != null)
                 {
-                    r.velocity = Vector3.zero;
-                    r.angularVelocity = Vector3.zero;
+                    rb.velocity = Vector3.zero;
+                    rb.angularVelocity = Vector3.zero;
                 }
             }
         }

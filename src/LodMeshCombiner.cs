@@ -35,7 +35,7 @@ public class LodMeshCombiner : MonoBehaviour
 
         LOD[] firstLods = firstLodGroup.GetLODs();
 
-        var thisLods2 = new List<LOD>();
+        var combinedLods = new List<LOD>();
 
         // Old children are collected before new LOD objects are added, so only the previous output
         // is destroyed.
@@ -73,7 +73,7 @@ public class LodMeshCombiner : MonoBehaviour
             if (i == 0)
             {
                 GetComponent<MeshFilter>().sharedMesh = mesh;
-                thisLods2.Add(new LOD(lodHeights[Mathf.Min(i, lodHeights.Count - 1)], new Renderer[] { GetComponent<Renderer>() }));
+                combinedLods.Add(new LOD(lodHeights[Mathf.Min(i, lodHeights.Count - 1)], new Renderer[] { GetComponent<Renderer>() }));
             }
             else
             {
@@ -82,13 +82,13 @@ public class LodMeshCombiner : MonoBehaviour
                 combinedObj.GetComponent<MeshRenderer>().sharedMaterial = GetComponent<MeshRenderer>().sharedMaterial;
                 combinedObj.GetComponent<MeshFilter>().sharedMesh = mesh;
 
-                thisLods2.Add(new LOD(lodHeights[Mathf.Min(i, lodHeights.Count - 1)], new Renderer[] { combinedObj.GetComponent<Renderer>() }));
+                combinedLods.Add(new LOD(lodHeights[Mathf.Min(i, lodHeights.Count - 1)], new Renderer[] { combinedObj.GetComponent<Renderer>() }));
             }
 
             sharingMeshes[i] = mesh;
         }
 
-        thisLodGroup.SetLODs(thisLods2.ToArray());
+        thisLodGroup.SetLODs(combinedLods.ToArray());
         thisLodGroup.RecalculateBounds();
 
         for (int i = 0; i < childObjs.Count; i++)
@@ -153,7 +153,7 @@ public class LodMeshCombiner : MonoBehaviour
 
         LOD[] firstLods = firstLodGroup.GetLODs();
 
-        var thisLods2 = new List<LOD>();
+        var combinedLods = new List<LOD>();
 
         if (firstLods.Length != meshes.Length)
             return;
@@ -170,7 +170,7 @@ public class LodMeshCombiner : MonoBehaviour
             {
                 // Meshes are shared, not copied, so editing one changes every combiner using it.
                 GetComponent<MeshFilter>().sharedMesh = meshes[i];
-                thisLods2.Add(new LOD(lodHeights[Mathf.Min(i, lodHeights.Count - 1)], new Renderer[] { GetComponent<Renderer>() }));
+                combinedLods.Add(new LOD(lodHeights[Mathf.Min(i, lodHeights.Count - 1)], new Renderer[] { GetComponent<Renderer>() }));
             }
             else
             {
@@ -179,11 +179,11 @@ public class LodMeshCombiner : MonoBehaviour
                 combinedObj.GetComponent<MeshRenderer>().sharedMaterial = GetComponent<MeshRenderer>().sharedMaterial;
                 combinedObj.GetComponent<MeshFilter>().sharedMesh = meshes[i];
 
-                thisLods2.Add(new LOD(lodHeights[Mathf.Min(i, lodHeights.Count - 1)], new Renderer[] { combinedObj.GetComponent<Renderer>() }));
+                combinedLods.Add(new LOD(lodHeights[Mathf.Min(i, lodHeights.Count - 1)], new Renderer[] { combinedObj.GetComponent<Renderer>() }));
             }
         }
 
-        thisLodGroup.SetLODs(thisLods2.ToArray());
+        thisLodGroup.SetLODs(combinedLods.ToArray());
         thisLodGroup.RecalculateBounds();
 
         for (int i = 0; i < childObjs.Count; i++)

@@ -329,8 +329,7 @@ public class NPC : MonoBehaviour
 
 		if (state == npcState.Sitting)
 		{
-			float blend = Random.value;
-			anim.SetFloat("SitHitBlend", blend);
+			anim.SetFloat("SitHitBlend", Random.value);
 			anim.speed = Random.Range(0.8f, 1.2f);
 		}
 

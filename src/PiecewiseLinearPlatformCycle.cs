@@ -93,8 +93,7 @@ public class PiecewiseLinearPlatformCycle : TimeCycle
     /// <returns></returns>
     private Vector3 GetPosition()
     {
-        Vector3 move = GetTrueMotion();
-        return start + move;
+        return start + GetTrueMotion();
     }
 
     /// <summary>
@@ -145,12 +144,12 @@ public class PiecewiseLinearPlatformCycle : TimeCycle
             i++;
         }
         // determine the amount to offset the displacement by (using linear progress)
-        float progToAsh = Mathf.Clamp01((cycle - curTimeEnd) / curMotion.duration); // get the progress towards the desired motion piece
+        float pieceProgress = Mathf.Clamp01((cycle - curTimeEnd) / curMotion.duration); // get the progress towards the desired motion piece
         // account for starting and ending pauses
-        progToAsh = Mathf.Clamp01((progToAsh - curMotion.startPause) / (1f - curMotion.startPause - curMotion.endPause));
+        pieceProgress = Mathf.Clamp01((pieceProgress - curMotion.startPause) / (1f - curMotion.startPause - curMotion.endPause));
         // Example: startPause 0.2, endPause 0.2, raw progress 0.5 gives (0.5-0.2)/0.6 = 0.5 of
         // this piece's motion.
-        displacement += curMotion.motion * (smooth ? F.QuadraticSmooth(progToAsh) : progToAsh); // offset by a the calculated amount
+        displacement += curMotion.motion * (smooth ? F.QuadraticSmooth(pieceProgress) : pieceProgress); // offset by a the calculated amount
         if (tr == null)
         {
             tr = transform;
