@@ -1104,7 +1104,7 @@ public class CharacterSimple : MonoBehaviour, ImpactReceiver
                         Debug.DrawRay(topRay.GetPoint(0), topRay.direction, Color.green);
                     }
 
-                    Debug.DrawRay(wallRay.GetPoint(0), tr.TransformDirection(new Vector3(Mathf.Sin(wallAngle), 0, Mathf.Cos(wallAngle))) * props.wallCheckDistance, new Color(0, 0, 1));
+                    Debug.DrawRay(wallRay.GetPoint(0), tr.TransformDirection(new Vector3(Mathf.Sin(wallAngle), 0, Mathf.Cos(wallAngle))) * props.wallCheckDistance, Color.blue);
                 }
             }
         }
