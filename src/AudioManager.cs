@@ -60,16 +60,16 @@ public class AudioManager : MonoBehaviour
     public void LoadSettings()
     {
         AudioSettings newSettings;
-        bool exceptionWasThrown = false;
-        if (SaveManager.LoadDataJson(out newSettings, "Audio", out exceptionWasThrown))
+        bool fileNotFound = false;
+        if (SaveManager.LoadDataJson(out newSettings, "Audio", out fileNotFound))
         {
             LoadSettings(newSettings);
         }
         else
         {
-            // When loading threw, the exception is assumed reported already, so only a silent
-            // failure gets a notice; defaults are then saved back to replace the bad data.
-            if (!exceptionWasThrown)
+            // A missing file is the normal first-run case, so only a file that failed to load gets
+            // a notice; defaults are then saved back to replace the bad data.
+            if (!fileNotFound)
             {
                 ExceptionNotifier.Throw("Could not load Audio settings, restored to defaults.");
             }

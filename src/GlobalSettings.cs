@@ -49,14 +49,14 @@ public class GlobalSettings : MonoBehaviour
     public void LoadSettings()
     {
         GlobalSettingsSerialized newSettings;
-        bool exceptionWasThrown = false;
-        if (SaveManager.LoadDataJson(out newSettings, "Global", out exceptionWasThrown))
+        bool fileNotFound = false;
+        if (SaveManager.LoadDataJson(out newSettings, "Global", out fileNotFound))
         {
             LoadSettings(newSettings);
         }
         else
         {
-            if (!exceptionWasThrown)
+            if (!fileNotFound)
             {
                 ExceptionNotifier.Throw("Could not load Global settings, restored to defaults.");
             }

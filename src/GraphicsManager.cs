@@ -75,16 +75,16 @@ public class GraphicsManager : MonoBehaviour
 
     public void LoadSettings()
     {
-        bool created = false;
-        if (SaveManager.LoadDataJson(out GraphicsSettings settings, "Graphics", out created))
+        bool fileNotFound = false;
+        if (SaveManager.LoadDataJson(out GraphicsSettings settings, "Graphics", out fileNotFound))
         {
             LoadSettings(settings);
         }
         else
         {
-            // A file that was only just created is the normal first-run case, so the user is
-            // warned only when an existing file failed to load.
-            if (!created)
+            // A missing file is the normal first-run case, so the user is warned only when an
+            // existing file failed to load.
+            if (!fileNotFound)
             {
                 ExceptionNotifier.Throw("Could not load Graphics settings, restored to defaults.");
             }
