@@ -20,30 +20,30 @@ public static class F
 	{
 		// Returns the signed value: (3, -5, 4) gives -5, and ties keep the earlier. An empty array
 		// throws IndexOutOfRangeException.
-		float fin = nums[0];
+		float largest = nums[0];
 
 		for (int i = 0; i < nums.Length; i++)
 		{
-			if (Mathf.Abs(nums[i]) > Mathf.Abs(fin))
-				fin = nums[i];
+			if (Mathf.Abs(nums[i]) > Mathf.Abs(largest))
+				largest = nums[i];
 		}
 
-		return fin;
+		return largest;
 	}
 
 	// Max magnitude (sqrMagnitude) from list of Vector2s
 	public static Vector2 MaxVector2(params Vector2[] vectors)
 	{
 		// As with MaxAbs, empty input throws and ties keep the earlier.
-		Vector2 fin = vectors[0];
+		Vector2 largest = vectors[0];
 
 		for (int i = 0; i < vectors.Length; i++)
 		{
-			if (vectors[i].sqrMagnitude > fin.sqrMagnitude)
-				fin = vectors[i];
+			if (vectors[i].sqrMagnitude > largest.sqrMagnitude)
+				largest = vectors[i];
 		}
 
-		return fin;
+		return largest;
 	}
 
 	// Searches up the transform's family and returns the topmost instance of the desired component
@@ -94,7 +94,7 @@ public static class F
 	public static string TimeFormat(float time)
 	{
 		// 125.5 gives 02:05.50. Minutes are not capped at 59, so 3600 gives 60:00.00.
-		return Mathf.Floor(((time / 60))).ToString("00") + ":" + Mathf.Floor((time % 60)).ToString("00")
+		return Mathf.Floor(time / 60).ToString("00") + ":" + Mathf.Floor(time % 60).ToString("00")
 					+ "." + Mathf.Floor((time * 100) % 100).ToString("00");
 	}
 

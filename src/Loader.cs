@@ -20,14 +20,14 @@ public class Loader : MonoBehaviour
 	{
 		Camera cam = loadTransition.cam.GetComponent<Camera>();
 
-		RenderTexture oldTex = new RenderTexture(cam.targetTexture);
+		RenderTexture newTex = new RenderTexture(cam.targetTexture);
 		// The render texture is square, sized from screen height and halved once for each
 		// masterTextureLimit step.
-		oldTex.width = Mathf.RoundToInt(Screen.height / Mathf.Pow(2, QualitySettings.masterTextureLimit));
-		oldTex.height = oldTex.width;
+		newTex.width = Mathf.RoundToInt(Screen.height / Mathf.Pow(2, QualitySettings.masterTextureLimit));
+		newTex.height = newTex.width;
 		cam.targetTexture.Release();
-		cam.targetTexture = oldTex;
-		transitionImage.texture = oldTex;
+		cam.targetTexture = newTex;
+		transitionImage.texture = newTex;
 
 		loadAnim.color = new Color(1f, 1f, 1f, 0f);
 
@@ -81,7 +81,7 @@ public class Loader : MonoBehaviour
 	//for raw level transition
 	public void LoadLevel(string name)
 	{
-		base.StartCoroutine(LoadCycle(name));
+		StartCoroutine(LoadCycle(name));
 	}
 
 	private IEnumerator LoadCycle(string levelName)
