@@ -659,7 +659,7 @@ public class CharacterSimple : MonoBehaviour, ImpactReceiver
             // Spring toward targetGroundDist while grounded. This is skipped until the jump ends,
             // so it cannot pull the body back onto the ground. The single & still evaluates both
             // sides, which has no side effect here.
-            if (!grappled & jumpEnded)
+            if (!grappled && jumpEnded)
             {
                 // Falling speed is damped less on slopes: dot(normal, up) raised to a power of
                 // 1–10 set by horizontal speed. Fast movement on a tilt damps the least.

@@ -407,7 +407,7 @@ public class InputStreamer : CharacterInput
 
 	protected override void Awake()
 	{
-		this.rb = this.GetComponent<Rigidbody>();
+		rb = GetComponent<Rigidbody>();
 		LoadStream();
 	}
 
