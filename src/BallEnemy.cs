@@ -51,12 +51,12 @@ public class BallEnemy : Enemy
                 visualHolder.localRotation = Quaternion.identity;
             }
 
-            RaycastHit info = new RaycastHit();
-            if (Physics.Raycast(tr.position, Vector3.down, out info, 10, groundSpawnMask, QueryTriggerInteraction.Ignore))
+            RaycastHit hit = new RaycastHit();
+            if (Physics.Raycast(tr.position, Vector3.down, out hit, 10, groundSpawnMask, QueryTriggerInteraction.Ignore))
             {
                 // Places the sphere resting on the hit surface; if nothing is hit within 10 units
                 // the position is kept.
-                tr.position = info.point + (info.normal * col.radius);
+                tr.position = hit.point + (hit.normal * col.radius);
             }
 
             foreach (EnemyPart part in parts)
@@ -66,8 +66,8 @@ public class BallEnemy : Enemy
                 part.mass = rb.mass / parts.Length;
             }
 
-            // Without a hit, info.point is the default zero vector.
-            spawnEvent.Invoke(info.point);
+            // Without a hit, hit.point is the default zero vector.
+            spawnEvent.Invoke(hit.point);
         }
 
         base.SpawnStart();
@@ -133,11 +133,11 @@ public class BallEnemy : Enemy
             if (grounded)
             {
                 // On the ground, faces the player along the slope with the ground normal as up.
-                moveRot = Quaternion.LookRotation(Vector3.ProjectOnPlane(dirToPlayer, groundHit.normal).normalized, groundHit.normal);;
+                moveRot = Quaternion.LookRotation(Vector3.ProjectOnPlane(dirToPlayer, groundHit.normal).normalized, groundHit.normal);
             }
             else
             {
-                moveRot = Quaternion.LookRotation(dirToPlayer, Vector3.up);;
+                moveRot = Quaternion.LookRotation(dirToPlayer, Vector3.up);
             }
         }
     }

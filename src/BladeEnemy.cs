@@ -162,7 +162,7 @@ public class BladeEnemy : Enemy {
             if (ball != null) {
                 // Turns per second are speed divided by the circumference; the angle passed is that
                 // in degrees per tick. With radius 1 and speed 6.28, that is 7.2 degrees per 0.02 s.
-                ball.Rotate(rollAxis, ((speed) / (ballRadius * Mathf.PI * 2)) * 360f * Time.fixedDeltaTime, Space.World);
+                ball.Rotate(rollAxis, (speed / (ballRadius * Mathf.PI * 2)) * 360f * Time.fixedDeltaTime, Space.World);
             }
             if (blades != null) {
                 blades.Rotate(Vector3.up, bladeSpinRate * Time.fixedDeltaTime, Space.Self);
@@ -178,14 +178,14 @@ public class BladeEnemy : Enemy {
             if (player != null) {
                 if (!player.dead) {
                     if (grounded) {
-                        Vector3 projDir = (moveRot) * Vector3.forward;
+                        Vector3 projDir = moveRot * Vector3.forward;
                         // There are two factors. The first boosts the push when the body is moving
                         // against the target direction. The second fades it to zero as the forward
                         // speed nears maxMoveSpeed.
                         Vector3 moveForce = projDir * accel * (1 + Mathf.Max(0, Vector3.Dot(-projDir, rb.velocity.normalized) * oppositeAccelFactor * (knockbackForce > 0 ? 0 : 1))) * (1 - Mathf.Clamp01(rb.velocity.magnitude * Mathf.Clamp01(Vector3.Dot(projDir, rb.velocity.normalized)) / maxMoveSpeed));
                         // Cancel sideways velocity so the chase stays aimed at the player instead
                         // of orbiting.
-                        Vector3 sideVelAdjust = (moveRot) * Vector3.right * -Vector3.Dot((moveRot) * Vector3.right, rb.velocity) * sideVelDampening;
+                        Vector3 sideVelAdjust = moveRot * Vector3.right * -Vector3.Dot(moveRot * Vector3.right, rb.velocity) * sideVelDampening;
                         rb.AddForce(moveForce, ForceMode.Acceleration);
                         rb.AddForce(sideVelAdjust, ForceMode.Acceleration);
 

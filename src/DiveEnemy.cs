@@ -189,7 +189,7 @@ public class DiveEnemy : Enemy {
                         rb.drag = 0;
                         // The force fades as the total speed nears diveSpeed.
                         rb.AddForce(diveDir * diveAccel * (1 - Mathf.Clamp01(speed / diveSpeed)), ForceMode.Acceleration);
-                        Vector3 sideVelAdjust = (moveRot) * Vector3.right * -Vector3.Dot((moveRot) * Vector3.right, rb.velocity) * sideVelDampening;
+                        Vector3 sideVelAdjust = moveRot * Vector3.right * -Vector3.Dot(moveRot * Vector3.right, rb.velocity) * sideVelDampening;
                         rb.AddForce(sideVelAdjust, ForceMode.Acceleration);
 
                         if (diveTime > diveDuration || grounded) {

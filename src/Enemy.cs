@@ -372,7 +372,7 @@ public class Enemy : PoolObject, IPlayerHittable {
 						// No effect when hitting the enemy that just hit us, which stops two
 						// enemies setting each other off back and forth.
 						if (impactTime > 0 && lastImpact.sender == otherEnemy.tr) sendImpact = false;
-						if (sendImpactTime == 0 & sendImpact) {
+						if (sendImpactTime == 0 && sendImpact) {
 							sendEnemyImpactEvent.Invoke(collision.contacts[i].point);
 							sendImpactTime = impactDuration;
 						}

@@ -91,10 +91,10 @@ public class EnemyPart : MonoBehaviour {
 		tr.localRotation = Quaternion.Lerp(startRot, baseRot, t);
 	}
 
-	public void Damage(float d) {
+	public void Damage(float amount) {
 		// Damage is kept between 0 and 1 and sets how far the part has moved toward its fully
 		// displaced pose.
-		damage = Mathf.Clamp01(damage + d);
+		damage = Mathf.Clamp01(damage + amount);
 		UpdateDisplacement();
 	}
 
@@ -114,7 +114,6 @@ public class EnemyPart : MonoBehaviour {
 				// Detached so it no longer follows the enemy.
 				brokenTr.parent = null;
 				brokenTr.localScale = Vector3.one;
-				col.enabled = true;
 				col.enabled = true;
 				Rigidbody rb = brokenBody.GetComponent<Rigidbody>();
 				rb.mass = mass;
