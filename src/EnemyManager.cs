@@ -137,9 +137,9 @@ public class EnemyManager : MonoBehaviour
     {
         triggersEnabled = isOn;
         // Turning enemies off despawns them only on an actual change from on to off.
-        bool chg = enemiesOn != isOn;
+        bool changed = enemiesOn != isOn;
         enemiesOn = isOn;
-        if (chg && !enemiesOn)
+        if (changed && !enemiesOn)
         {
             DeactivateEnemies();
         }

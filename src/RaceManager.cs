@@ -137,9 +137,9 @@ public class RaceManager : Mode {
     if (rivalControllers != null && rivalControllers.Length > 0) {
       // disable the LevelNPC of the rivals
       foreach (RaceRivalAgent riv in rivalControllers) {
-        LevelNPC n = riv.cs.GetComponent<LevelNPC>();
-        if (n != null) {
-          n.Disable();
+        LevelNPC npc = riv.cs.GetComponent<LevelNPC>();
+        if (npc != null) {
+          npc.Disable();
         }
       }
     }
@@ -173,9 +173,9 @@ public class RaceManager : Mode {
         riv.cs.DisableWalkTo();
         riv.cs.GetComponent<CharacterAnimation>().EmoteAnimationEnd();
 
-        LevelNPC n = riv.cs.GetComponent<LevelNPC>();
-        if (n != null) {
-          n.Initialize();
+        LevelNPC npc = riv.cs.GetComponent<LevelNPC>();
+        if (npc != null) {
+          npc.Initialize();
         }
       }
     }
@@ -239,7 +239,7 @@ public class RaceManager : Mode {
     }
 
     // rivals
-    if (rivalControllers != null && rivalControllers.Length > 0 && rivalStartPoints != null && rivalStartPoints.Length > 0 && rivalControllers.Length == rivalStartPoints.Length && rivalControllers.Length == rivalStartPoints.Length) {
+    if (rivalControllers != null && rivalControllers.Length > 0 && rivalStartPoints != null && rivalStartPoints.Length > 0 && rivalControllers.Length == rivalStartPoints.Length) {
       for (int i = 0; i < rivalControllers.Length; i++) {
         rivalControllers[i].ResetInput();
         rivalControllers[i].cs.Respawn(rivalStartPoints[i].position, Quaternion.LookRotation(Vector3.ProjectOnPlane(rivalStartPoints[i].forward, Vector3.up).normalized, Vector3.up), true);

@@ -26,8 +26,8 @@ public class RaceRivalAgent : CharacterInput
 
 	protected override void Awake()
 	{
-		this.rb = this.GetComponent<Rigidbody>();
-		this.cs = this.GetComponent<CharacterSimple>();
+		rb = GetComponent<Rigidbody>();
+		cs = GetComponent<CharacterSimple>();
 		// The first call keeps targetPoint as both the current and the target point, so the agent
 		// starts heading for its assigned waypoint.
 		AdvancePoint(true);
@@ -99,7 +99,7 @@ public class RaceRivalAgent : CharacterInput
 		}
 		skippingPoint = false;
 		wayPointTime = 0f;
-		this.ResetInput();
+		ResetInput();
 		cs.ResetStates();
 	}
 
@@ -189,12 +189,12 @@ public class RaceRivalAgent : CharacterInput
 
 	public override Vector3 GetMoveInput()
 	{
-		return F.Flatten(this.targetDir);
+		return F.Flatten(targetDir);
 	}
 
 	public override bool GetJumpButton()
 	{
-		return this.jumpHold;
+		return jumpHold;
 	}
 
 	public override bool GetJumpButtonDown()
@@ -261,8 +261,6 @@ public class RaceRivalAgent : CharacterInput
 		jumpHold = false;
 		jumpPressed = false;
 		jumping = false;
-		jumpHold = false;
-		jumpPressed = false;
 		crouchHold = false;
 		crouchHoldPrev = false;
 		crouchPressed = false;

@@ -44,7 +44,7 @@ public class SpawnMesh : MonoBehaviour
 			Vector3[] verts = mf.sharedMesh.vertices;
 
 			spawnPoints[0] = verts[UnityEngine.Random.Range(0, verts.Length)];
-			List<int> indeciesToRemove = new List<int>();
+			List<int> indicesToRemove = new List<int>();
 			
 
 
@@ -56,14 +56,14 @@ public class SpawnMesh : MonoBehaviour
 				while (!foundPoint)
 				{
 					tries += 1;	//ensures no endless testing of the same number of points
-					int r = UnityEngine.Random.Range(0, verts.Length);
+					int vertIndex = UnityEngine.Random.Range(0, verts.Length);
 
 					bool good = true;
 					for (int j = 0; j < i; j++)
 					{
 						// Two points clash when closer than twice pointRadius; with pointRadius
 						// 0.5, anything within 1 unit (squared 1) is rejected.
-						if ((spawnPoints[j] - verts[r]).sqrMagnitude <= pointRadius * pointRadius * 2 * 2)
+						if ((spawnPoints[j] - verts[vertIndex]).sqrMagnitude <= pointRadius * pointRadius * 2 * 2)
 						{
 							good = false;
 							j = i;
@@ -74,12 +74,12 @@ public class SpawnMesh : MonoBehaviour
 					// anyway and marked for removal, so the loop always ends.
 					if (good || tries >= verts.Length)
 					{
-						spawnPoints[i] = verts[r];
+						spawnPoints[i] = verts[vertIndex];
 						foundPoint = true;
 
 						if (tries >= verts.Length)
 						{
-							indeciesToRemove.Add(i);
+							indicesToRemove.Add(i);
 						}
 					}
 				}
@@ -88,7 +88,7 @@ public class SpawnMesh : MonoBehaviour
 			List<Vector3> actualPoints = new List<Vector3>();
 			for (int i = 0; i < spawnPoints.Length; i++)
 			{
-				if (!indeciesToRemove.Contains(i))
+				if (!indicesToRemove.Contains(i))
 				{
 					actualPoints.Add(transform.TransformPoint(spawnPoints[i]));
 				}
