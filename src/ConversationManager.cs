@@ -63,9 +63,9 @@ public class ConversationManager : Mode
     void Awake()
     {
         pm = FindObjectOfType<PlayerManager>();
-        ConversationActor[] _actors = FindObjectsOfType<ConversationActor>();
+        ConversationActor[] foundActors = FindObjectsOfType<ConversationActor>();
 
-        foreach (ConversationActor a in _actors)
+        foreach (ConversationActor a in foundActors)
         {
             actors[a.profile] = a;
         }

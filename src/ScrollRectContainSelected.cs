@@ -57,30 +57,30 @@ public class ScrollRectContainSelected : MonoBehaviour
             if (curSelect.IsChildOf(tr) && scrollbar == null)
             {
                 // Get limits of this transform
-                var wcs = new Vector3[4];
-                rt.GetWorldCorners(wcs);
+                var thisCorners = new Vector3[4];
+                rt.GetWorldCorners(thisCorners);
 
                 // GetWorldCorners order is bottom-left, top-left, top-right, bottom-right, so
                 // index 1 gives the top and index 0 the bottom.
-                float thisWorldMaxY = wcs[1].y;
-                float thisWorldMinY = wcs[0].y;
+                float thisWorldMaxY = thisCorners[1].y;
+                float thisWorldMinY = thisCorners[0].y;
 
                 // Get limts of currently selected transform
-                var scrollWCS = new Vector3[4];
-                var scrollRT = curSelect.GetComponent<RectTransform>();
+                var selectedCorners = new Vector3[4];
+                var selectedRT = curSelect.GetComponent<RectTransform>();
                 
-                scrollRT.GetWorldCorners(scrollWCS);
+                selectedRT.GetWorldCorners(selectedCorners);
 
-                float scrollWorldMaxY = scrollWCS[1].y;
-                float scrollWorldMinY = scrollWCS[0].y;
+                float selectedWorldMaxY = selectedCorners[1].y;
+                float selectedWorldMinY = selectedCorners[0].y;
 
                 // Whether the selected object is within the scroll rect
                 // Note the world corners are transformed to proper position
-                if (thisWorldMaxY - scrollWorldMaxY < 0)
+                if (thisWorldMaxY - selectedWorldMaxY < 0)
                 {
                     scroller.verticalNormalizedPosition += Time.unscaledDeltaTime * scrollRate;
                 }
-                else if (scrollWorldMinY - thisWorldMinY < 0)
+                else if (selectedWorldMinY - thisWorldMinY < 0)
                 {
                     scroller.verticalNormalizedPosition -= Time.unscaledDeltaTime * scrollRate;
                 }
