@@ -52,7 +52,7 @@ public class Titan : MonoBehaviour
 					float distanceMod = 1f - (legs[i].groundHit.distance / legs[i].castDir.magnitude);	//lowers the force as the leg gets closer to the top of the cast for less jitteriness
 					// Subtracting vertical speed times dampening resists bouncing;
 					// ForceMode.Acceleration makes the push ignore the body's mass.
-					rb.AddForceAtPosition(tr.up * ((legForce * distanceMod) - (vertSpeed * legForceDampening)), tr.TransformPoint(legs[i].origin), ForceMode.Acceleration);
+					rb.AddForceAtPosition(tr.up * ((legForce * distanceMod) - (vertSpeed * legForceDampening)), legPosition, ForceMode.Acceleration);
 				}
 			}
 		}
